@@ -1,0 +1,138 @@
+using LanraNia.Expenses.Core;
+using LanraNia.Expenses.GUIEngine;
+using LanraNia.Expenses.Storage;
+using LanraNia.Expenses.GUIEngine.Controls;
+
+namespace LanraNia.Expenses.GUIScreens
+{
+    /// <summary>
+    /// Single-line text editor. It reads the initial text from CONTEXT_KEY_PARAMETER and returns
+    /// the edited text in CONTEXT_KEY_RESULT.
+    /// </summary>
+    public sealed class EditNameScreen : BaseScreen, IScreen
+    {
+        public const string EDIT_NAME_SCREEN_ID = "EditName";
+
+        WinTextBox m_winKeyBoard;
+        IForm m_form;
+        string m_string;
+        Keyboard m_keyboard;
+
+        public EditNameScreen( IForm _form, IBusinessLogicProvider _business )
+            : base( _form, _business )
+        {
+            m_form = _form;
+
+            // A missing or non-string parameter gives null, which opens an empty editor with a
+            // placeholder.
+            m_string = Context[CONTEXT_KEY_PARAMETER] as string;
+        }
+
+        #region IScreen Members
+
+        public string ID
+        {
+            get { return EDIT_NAME_SCREEN_ID; }
+        }
+
+        public void Construct( ScreenConfig _config, ControlBuilder _builder )
+        {
+            ///////////////////////////////////////////
+            //
+            // Cancel button
+            ///////////////////////////////////////////
+            LabelButton cancelBtn = _builder.CreateNavButton( _config.GetControlConfig( "X" ) );
+            cancelBtn.Label = "X";
+            cancelBtn.OnClick += CancelBtn_OnClick;
+            ChildControls.Add( cancelBtn );
+
+            if ( m_businessLogic.Config.KeyboardLayout == KeyboardLayout.Windows )
+            {
+                ///////////////////////////////////////////
+                //
+                // Label for value
+                ///////////////////////////////////////////
+                LabelButton okBtn = _builder.CreateNavButton( _config.GetControlConfig( "Save" ) );
+                okBtn.OnClick += OKBtn_OnClick;
+                ChildControls.Add( okBtn );
+
+                m_winKeyBoard = _builder.CreateWinTextBox( _config.GetControlConfig( "win_textbox" ) );
+                m_winKeyBoard.Text = m_string;
+                m_winKeyBoard.MaxLength = _builder.GetMaxTextLength();
+                // Clicking the text box saves, the same as the Save button.
+                m_winKeyBoard.OnClick += OKBtn_OnClick;
+                ChildControls.Add( m_winKeyBoard );
+                okBtn.Label = GetLocalizedString( "save" );
+            }
+            else
+            {
+                Keyboard keyboard = _builder.CreateKeyboard( _config, m_form.GetKeys( m_businessLogic.Config.KeyboardLayout ) );
+
+                keyboard.TextButton.OnClick += OKBtn_OnClick;
+
+                // Existing text shows the save hint at once. Empty text shows it after the first
+                // letter.
+                if ( m_string != null && m_string != string.Empty )
+                {
+                    keyboard.TextButton.Label = m_string;
+                    ShowHint( GetLocalizedString( "push name to save" ) );
+                }
+                else
+                {
+                    keyboard.TextButton.OnFirstLetter += FirstLetterPushed;
+                    keyboard.TextButton.SetPlaceHolder( GetLocalizedString( "Save" ) );
+                }
+
+                // Same length limit as the Windows text box path.
+                keyboard.MaxLength = _builder.GetMaxTextLength();
+                keyboard.Init();
+                ChildControls.Add( keyboard );
+                m_keyboard = keyboard;
+            }
+        }
+
+        private void FirstLetterPushed( IControl _sender )
+        {
+            ShowHint( GetLocalizedString( "push name to save" ) );
+        }
+
+        public void Init()
+        {
+            if ( m_winKeyBoard != null )
+            {
+                m_form.ShowWinMenu();
+                m_winKeyBoard.Init();
+            }
+        }
+
+        private string GetText()
+        {
+            if ( m_winKeyBoard != null )
+            {
+                return m_winKeyBoard.Text;
+            }
+            
+            return m_keyboard.TextButton.Label;
+        }
+
+        protected override void ScreenDispose()
+        {
+            m_form.HideWinMenu();
+        }
+
+        #endregion
+
+        private void OKBtn_OnClick( IControl _sender )
+        {
+            // The result is written only on save. Cancel leaves CONTEXT_KEY_RESULT unchanged.
+            Context[CONTEXT_KEY_RESULT] = GetText();
+
+            NavigateBack();
+        }
+
+        private void CancelBtn_OnClick( IControl _sender )
+        {
+            NavigateBack();
+        }
+    }
+}

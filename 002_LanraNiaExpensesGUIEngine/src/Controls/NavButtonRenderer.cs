@@ -1,0 +1,95 @@
+using System.Windows.Forms;
+using System.Drawing;
+
+namespace LanraNia.Expenses.GUIEngine.Controls
+{
+	/// <summary>
+	/// Default LabelButton painter: default brush at rest, selected brush when pushed. The label
+	/// rectangle is cached until Recalc.
+	/// </summary>
+	public sealed class NavButtonRenderer: IRenderer
+	{
+		private IGraphicsProvider m_provider;
+		private LabelButton m_button;
+		private Rectangle m_labelRectangle = Rectangle.Empty;
+
+		public NavButtonRenderer(IGraphicsProvider _provider, LabelButton _button)
+		{
+			m_provider = _provider;
+			m_button = _button;
+		}
+
+		public void Recalc()
+		{
+			// Empty marks the cache stale; the next paint measures again.
+			m_labelRectangle = Rectangle.Empty;
+		}
+
+		/// <summary>
+		/// A method to recalculate label rectangle
+		/// This method is being called by Paint* methods 
+		/// Don't have to be public
+		/// </summary>
+		private void RecalcLabelProperties(Graphics _graphics)
+		{
+			// Measured in the standard font and aligned by the button's ContentAlignment inside
+			// its ContentRectangle.
+			SizeF labelSize = _graphics.MeasureString(m_button.Label, m_provider.GetStandardFont());
+			m_labelRectangle = m_provider.GetAlignedContentRectangle(
+				m_button.ContentAlignment, labelSize, m_button.ContentRectangle);
+		}
+
+		/// <summary>
+		/// A method to paint label in the default state.
+		/// </summary>
+		public void PaintDefault(PaintEventArgs e)
+		{
+			m_provider.DrawRoundRectangle(m_button.ContentRectangle, e.Graphics, m_provider.GetDefaultBrush());
+			if (m_button.Label != null && m_button.Label != string.Empty)
+			{
+				// Re-measured only while the cache is empty, so label changes must go through
+				// Recalc.
+				if (m_labelRectangle == Rectangle.Empty)
+				{
+					RecalcLabelProperties(e.Graphics);
+				}
+				e.Graphics.DrawString(m_button.Label, m_provider.GetStandardFont(), m_provider.GetFontBrush(), m_labelRectangle);
+			}
+		}
+
+		/// <summary>
+		/// A method to paint label in the selected state.
+		/// </summary>
+		public void PaintSelected(PaintEventArgs e)
+		{
+			m_provider.DrawRoundRectangle(m_button.ContentRectangle, e.Graphics, m_provider.GetSelectedBrush());
+			if (m_button.Label != null && m_button.Label != string.Empty)
+			{
+				if (m_labelRectangle == Rectangle.Empty)
+				{
+					RecalcLabelProperties(e.Graphics);
+				}
+				e.Graphics.DrawString(m_button.Label, m_provider.GetStandardFont(), m_provider.GetSelectedFontBrush(), m_labelRectangle);
+			}
+		}
+
+		public void PaintLongSelected(PaintEventArgs e)
+		{
+		}  
+
+		/// <summary>
+		/// The rounded rectangle drawn in PaintDefault and PaintSelected covers the area.
+		/// </summary>
+		public void PaintBackgroundDefault(PaintEventArgs e)
+		{
+		}
+
+		public void PaintBackgroundSelected(PaintEventArgs e)
+		{
+		}
+
+		public void PaintBackgroundLongSelected(PaintEventArgs e)
+		{
+		}
+	}
+}

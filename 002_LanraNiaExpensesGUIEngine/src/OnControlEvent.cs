@@ -1,0 +1,7 @@
+namespace LanraNia.Expenses.GUIEngine
+{
+	/// <summary>
+	/// Summary description for OnControlEvent.
+	/// </summary>
+	public delegate void OnControlEvent(IControl _sender);
+}

@@ -1,0 +1,23 @@
+namespace LanraNia.Expenses.Core
+{
+	/// <summary>
+	/// Represents an empty object
+	/// </summary>
+	public sealed class EmptyObject : IDObject
+	{
+		public static EmptyObject Instance = new EmptyObject();
+
+		/// <summary>
+		/// ID of the empty object
+		/// </summary>
+		public int ID
+		{
+			get
+			{
+				// This is the same value as IDServer.EMPTY_ID, the ID of an object that has not
+				// been assigned one yet.
+				return 0;
+			}
+		}
+	}
+}
