@@ -308,6 +308,9 @@ namespace LanraNia.Expenses.GUIEngine {
 
                 // tell how you are
                 m_drawing.ChildControls.Add ( this ) ;
+
+                // the client rectangle is now in the drawing control's space
+                UpdateRectangle ( ) ;
             }
         }
 
@@ -513,6 +516,31 @@ namespace LanraNia.Expenses.GUIEngine {
 
         #endregion
         #region Helpers ***************************************************
+
+        /// <summary>
+        /// ControlRectangle is in form space. ClientRectangle is in the space of the drawing
+        /// control that paints this control and takes its mouse events: its own, or the nearest
+        /// ancestor's. ContentRectangle is the client rectangle inside the borders.
+        /// </summary>
+        private void UpdateRectangle ( ) {
+
+            m_rectangle = new Rectangle ( m_X, m_Y, m_width, m_height ) ;
+
+            Point origin = Point.Empty ;
+            if ( m_drawing != null ) {
+                origin = new Point ( m_X, m_Y ) ;
+            } else {
+                for ( IControl p = m_parent ; p != null ; p = p.Parent ) {
+                    if ( p.DrawingControl != null ) {
+                        origin = new Point ( p.X, p.Y ) ;
+                        break ;
+                    }
+                }
+            }
+
+            m_clientRectangle = new Rectangle ( m_X - origin.X, m_Y - origin.Y, m_width, m_height ) ;
+            m_contentRectangle = Rectangle.Inflate ( m_clientRectangle, -HORIZONTAL_BORDER, -VERTICAL_BORDER ) ;
+        }
 
         /// <summary>
         /// Makes the control draw again..

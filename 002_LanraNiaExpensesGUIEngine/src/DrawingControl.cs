@@ -140,9 +140,9 @@ namespace LanraNia.Expenses.GUIEngine
             BackColor = m_provider.BackgroundColor;
             Bounds = _bounds;
             // Width and Height must be set through Bounds before the buffer is sized, and a later
-            // resize does not reallocate it. In UserBuffering mode this control owns the buffer.
+            // resize does not reallocate it. In Private mode this control owns the buffer.
             // Otherwise the provider supplies it.
-            if (m_bufferMode == DoubleBufferingMode.UserBuffering)
+            if (m_bufferMode == DoubleBufferingMode.Private)
             {
                 m_buffer = new Bitmap(Width, Height);
                 m_graphics = Graphics.FromImage(m_buffer);
@@ -167,7 +167,7 @@ namespace LanraNia.Expenses.GUIEngine
         {
             // Only a buffer this control created is disposed. A provider buffer is left to the
             // provider.
-            if (m_bufferMode == DoubleBufferingMode.UserBuffering)
+            if (m_bufferMode == DoubleBufferingMode.Private)
             {
                 m_graphics.Dispose();
                 m_buffer.Dispose();

@@ -51,6 +51,15 @@ namespace LanraNia.Expenses.Core
 		{}
 
 		/// <summary>
+		/// the day of the reference date
+		/// </summary>
+		public void GetDates(DateTime _refDate, out DateTime _start, out DateTime _end)
+		{
+			_start = _refDate.Date;
+			_end = _start;
+		}
+
+		/// <summary>
 		/// gets the next reference date
 		/// </summary>
 		public DateTime NextRefDate(DateTime _refDate, Sign _direction)

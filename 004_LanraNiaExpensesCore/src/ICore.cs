@@ -66,7 +66,8 @@ namespace LanraNia.Expenses.Core
 	public enum TagKind : byte
 	{
 		User,
-		Root
+		Root,
+		BeginningBalance
 	}
 
 	/// <summary>
@@ -141,6 +142,7 @@ namespace LanraNia.Expenses.Core
 		ArrayList ExpenseIDs { get; set; }
 		ArrayList CounterpartIDs { get; set; }
 		ArrayList CustomIDs { get; set; }
+		bool CustomTagsClause { get; set; }
 		
 		string Name { get; }
 		void ExpensesFilterShortcut(TagCategory _category);

@@ -57,6 +57,16 @@ namespace LanraNia.Expenses.Core
 		{}
 
 		/// <summary>
+		/// the month that holds the reference date, from StartDay to the day before the next StartDay
+		/// </summary>
+		public void GetDates(DateTime _refDate, out DateTime _start, out DateTime _end)
+		{
+			_start = new DateTime(_refDate.Year, _refDate.Month, m_startDay);
+			if(_refDate.Date < _start) _start = _start.AddMonths(-1);
+			_end = _start.AddMonths(1).AddDays(-1);
+		}
+
+		/// <summary>
 		/// next date
 		/// </summary>
 		public DateTime NextRefDate(DateTime _refDate, Sign _direction)

@@ -50,6 +50,16 @@ namespace LanraNia.Expenses.Core
 		{}
 
 		/// <summary>
+		/// the week that holds the reference date, from the culture's first day of the week
+		/// </summary>
+		public void GetDates(DateTime _refDate, out DateTime _start, out DateTime _end)
+		{
+			int first = (int)System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
+			_start = _refDate.Date.AddDays(-(((int)_refDate.DayOfWeek - first + 7) % 7));
+			_end = _start.AddDays(6);
+		}
+
+		/// <summary>
 		/// next date
 		/// </summary>
 		public DateTime NextRefDate(DateTime _refDate, Sign _direction)

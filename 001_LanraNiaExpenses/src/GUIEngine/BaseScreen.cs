@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using LanraNia.Expenses.GUIEngine.Controls;
-using LanraNia.Expenses.BusinessControls;
 
 namespace LanraNia.Expenses.GUIEngine
 {

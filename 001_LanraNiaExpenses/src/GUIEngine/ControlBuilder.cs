@@ -1,7 +1,6 @@
 using System;
 using LanraNia.Expenses.GUIEngine.Controls;
 using LanraNia.Expenses.GUIScreens.BusinessControls;
-using LanraNia.Expenses.BusinessControls;
 
 namespace LanraNia.Expenses.GUIEngine
 {
@@ -185,23 +184,23 @@ namespace LanraNia.Expenses.GUIEngine
 				sop.Buttons = new LabelButton[5];
 
                 LabelButton btn = CreateFuncButton(_config.GetControlConfig("+"));
-                btn.Object = new ArithmeticOperationObject( ArithmeticOperation.aoAdd );
+                btn.Object = new ArithmeticOperationObject( ArithmeticOperation.Plus );
                 sop.Buttons[0] = btn;
 
 				btn = CreateFuncButton(_config.GetControlConfig("-"));
-                btn.Object = new ArithmeticOperationObject(ArithmeticOperation.aoSubstract);
+                btn.Object = new ArithmeticOperationObject(ArithmeticOperation.Minus);
                 sop.Buttons[1] = btn;
 
 				btn = CreateFuncButton(_config.GetControlConfig("*"));
-                btn.Object = new ArithmeticOperationObject(ArithmeticOperation.aoMultiply);
+                btn.Object = new ArithmeticOperationObject(ArithmeticOperation.Multiply);
                 sop.Buttons[2] = btn;
 
 				btn = CreateFuncButton(_config.GetControlConfig("/"));
-                btn.Object = new ArithmeticOperationObject(ArithmeticOperation.aoDivide);
+                btn.Object = new ArithmeticOperationObject(ArithmeticOperation.Divide);
                 sop.Buttons[3] = btn;
 
 				btn = CreateFuncButton(_config.GetControlConfig("+/-"));
-                btn.Object = new ArithmeticOperationObject(ArithmeticOperation.aoInvertSign);
+                btn.Object = new ArithmeticOperationObject(ArithmeticOperation.Sign);
                 sop.Buttons[4] = btn;
 
 				calc.OperationSelect = sop;

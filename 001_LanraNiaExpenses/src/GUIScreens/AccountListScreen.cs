@@ -43,7 +43,7 @@ namespace LanraNia.Expenses.GUIScreens
 			m_tagListCtrl.Init(0);
 
 			// A zero total counts as positive.
-			m_balanceLabel.SetColor( _balance.Sum < 0 ? SkinColor.Negative : SkinColor.Positive);
+			m_balanceLabel.SetColor( _balance.Sum < 0 ? SkinColor.Red : SkinColor.Default);
 			m_balanceLabel.Label = GetLocalizedString("Total: ") + _balance.ToString();
 		}
 		

@@ -352,7 +352,7 @@ namespace LanraNia.Expenses.GUIScreens
 				m_scr.Context["popup_result_callback"] = GetType().Name;
 				m_scr.Context["popup_parameter"] = m_IDs;
 				// Income and expense selection draws on three tag categories.
-				m_scr.m_businessLogic.GetAllTags(new TagCategory[3] {TagCategory.CostCenter, TagCategory.BudgetItem, TagCategory.Commodity}, m_callback);
+				m_scr.m_businessLogic.GetAllTags(new TagCategory[3] {TagCategory.Expense, TagCategory.Income, TagCategory.Transfer}, m_callback);
 			}
 			#endregion
 

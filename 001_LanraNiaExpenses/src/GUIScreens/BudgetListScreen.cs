@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Windows.Forms;
 using LanraNia.Expenses.Core;
 using LanraNia.Expenses.Storage;
 using LanraNia.Expenses.GUIEngine;

@@ -162,7 +162,7 @@ namespace LanraNia.Expenses.GUIScreens
 
 			// For payees, the shared root is put first so it can be ticked too. Through the parent
 			// propagation, ticking it ticks every payee.
-			if (_result.Count>0 && _result[0].Root.Category ==  TagCategory.Payee)
+			if (_result.Count>0 && _result[0].Root.Category ==  TagCategory.Counterparty)
 			{
 				viewList.Insert(0,_result[0].Root);
 			}

@@ -58,7 +58,7 @@ namespace LanraNia.Expenses.GUIScreens
             ChildControls.Add( isHomeBtn );
             m_isHomeBtn = isHomeBtn;
 
-            if ( m_businessLogic.Config.KeyboardLayout == KeyboardLayout.Windows )
+            if ( m_businessLogic.Config.KeyboardLayout == KeyboardMode.Windows )
             {
                 ///////////////////////////////////////////
                 //

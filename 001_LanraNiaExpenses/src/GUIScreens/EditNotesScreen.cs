@@ -46,7 +46,7 @@ namespace LanraNia.Expenses.GUIScreens
             cancelBtn.OnClick += CancelBtn_OnClick;
             ChildControls.Add( cancelBtn );
 
-            if ( m_businessLogic.Config.KeyboardLayout == KeyboardLayout.Windows )
+            if ( m_businessLogic.Config.KeyboardLayout == KeyboardMode.Windows )
             {
                 ///////////////////////////////////////////
                 //

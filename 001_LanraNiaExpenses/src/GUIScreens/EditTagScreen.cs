@@ -119,7 +119,7 @@ namespace LanraNia.Expenses.GUIScreens
             //
             // Keyboard
             ///////////////////////////////////////////
-            if ( m_businessLogic.Config.KeyboardLayout == KeyboardLayout.Windows )
+            if ( m_businessLogic.Config.KeyboardLayout == KeyboardMode.Windows )
             {
                 ///////////////////////////////////////////
                 //

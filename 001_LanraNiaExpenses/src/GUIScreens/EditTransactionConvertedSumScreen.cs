@@ -64,7 +64,7 @@ namespace LanraNia.Expenses.GUIScreens {
         } // Construct
         private void Bind() {
             switch ( m_conversionData.ConvertedTag ) {
-            case TagCategory.Funds:
+            case TagCategory.Account:
                 m_calc.Result		= m_transaction.SumAccountCurrency;
                 m_header.Label		= m_transaction.AccountTag.Name + " " + GetLocalizedString( "amount: " );
                 m_currency.Label	= m_transaction.AccountTag.Currency.Label;
@@ -158,7 +158,7 @@ namespace LanraNia.Expenses.GUIScreens {
         }
         private void ApplyChanges() {
             switch ( m_conversionData.ConvertedTag ) {
-            case TagCategory.Funds:
+            case TagCategory.Account:
                 this.m_transaction.SetSumInAccountCurrency( this.m_calc.Result ); break;
             case TagCategory.Counterparty:
                 this.m_transaction.Sum   = this.m_calc.Result; break;

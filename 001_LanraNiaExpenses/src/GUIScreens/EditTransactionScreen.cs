@@ -74,9 +74,9 @@ namespace LanraNia.Expenses.GUIScreens
             this.ChildControls.Add(cancelBtn);
 
             LabelButton labelBtn;
-            // Transfers use a different layout entry for the sum and get an extra button with the
-            // recalculated split total.
-            if (m_transaction.IncomeExpenseTag.Category == TagCategory.Transfer)
+            // Split transactions use a different layout entry for the sum and get an extra button with
+            // the recalculated split total.
+            if (m_transaction.IncomeExpenseTag.Category == TagCategory.Split)
             {
                 labelBtn = _builder.CreateFuncButton(_config.GetControlConfig("sum_split"));
             }
@@ -90,7 +90,7 @@ namespace LanraNia.Expenses.GUIScreens
             this.ChildControls.Add(labelBtn);
 
             CurrencySum sum;
-            if (m_transaction.IncomeExpenseTag.Category == TagCategory.Transfer)
+            if (m_transaction.IncomeExpenseTag.Category == TagCategory.Split)
             {
                 labelBtn = _builder.CreateFuncButton(_config.GetControlConfig("split_sum"));
                 sum = m_transaction.RecalcSplitSum();
@@ -111,7 +111,7 @@ namespace LanraNia.Expenses.GUIScreens
             accountBtn.OnClick += new OnControlEvent(this.AccountClick);
             this.ChildControls.Add(accountBtn);
 
-            if (m_transaction.IncomeExpenseTag.Category == TagCategory.Investment)
+            if (m_transaction.IncomeExpenseTag.Category == TagCategory.Transfer)
             {
                 // label fields differently
                 // Naming is funny - for banking transactions the income/expense tag would be
@@ -200,8 +200,8 @@ namespace LanraNia.Expenses.GUIScreens
 
         private string TagName(ITag _tag)
         {
-            // Placeholder tags show "-" instead of their name.
-            return _tag.Kind == TagKind.Placeholder ? "-" : _tag.Name;
+            // Root tags show "-" instead of their name.
+            return _tag.Kind == TagKind.Root ? "-" : _tag.Name;
         }
 
         private void DateClick(IControl _sender)
@@ -240,7 +240,7 @@ namespace LanraNia.Expenses.GUIScreens
                 TagCategory.Income,
                 TagCategory.Expense,
                 TagCategory.Transfer,
-                TagCategory.Investment
+                TagCategory.Split
             };
             Navigate("TransactionTagsList");
         }

@@ -43,7 +43,7 @@ namespace LanraNia.Expenses.GUIScreens
 			this.m_transaction = (TransactionEntry)this.Context[CONTEXT_KEY_TRANSACTION];
 			this.m_categoryList = new ArrayList();
 			this.m_categoryList.Add(this.m_transaction.IncomeExpenseTag);
-			m_accountTransfer = this.m_transaction.IncomeExpenseTag.Category == TagCategory.AccountTransfer;
+			m_accountTransfer = this.m_transaction.IncomeExpenseTag.Category == TagCategory.Transfer;
 			this.m_categoryList.Add(this.m_transaction.CounterpartyTag);
 			this.m_categoryList.Add(this.m_transaction.AccountTag);
 			this.m_categoryList.Add(null);
@@ -111,7 +111,7 @@ namespace LanraNia.Expenses.GUIScreens
 			{
 				m_addNewBtn.Label = GetLocalizedString("Edit tags");
 			}else
-			if (_selected.Category != TagCategory.Split && _selected.Category != TagCategory.AccountTransfer)
+			if (_selected.Category != TagCategory.Split && _selected.Category != TagCategory.Transfer)
 				m_addNewBtn.Label = GetLocalizedString("New")+" "+_selected.Root.Name;
 			else
 				m_addNewBtn.Label = string.Empty;
@@ -127,9 +127,9 @@ namespace LanraNia.Expenses.GUIScreens
 				if (_selected.Category == TagCategory.Income ||
 					_selected.Category == TagCategory.Expense ||
 					_selected.Category == TagCategory.Split||
-					_selected.Category == TagCategory.AccountTransfer)
+					_selected.Category == TagCategory.Transfer)
 				{
-					m_businessLogic.GetAllTags(new TagCategory[]{TagCategory.Income, TagCategory.Expense, TagCategory.Split, TagCategory.AccountTransfer},new  GetTagsResult(FillTags));					
+					m_businessLogic.GetAllTags(new TagCategory[]{TagCategory.Income, TagCategory.Expense, TagCategory.Split, TagCategory.Transfer},new  GetTagsResult(FillTags));					
 					return;
 				}
 				// Custom tags come from the transaction itself, not from the business logic.
@@ -286,11 +286,11 @@ namespace LanraNia.Expenses.GUIScreens
 				return;
 			}
 			if (_selected.Category == TagCategory.Income || _selected.Category == TagCategory.Expense ||
-				_selected.Category == TagCategory.Split || _selected.Category == TagCategory.AccountTransfer )
+				_selected.Category == TagCategory.Split || _selected.Category == TagCategory.Transfer )
 			{
 				// Picking a transfer tag, or leaving one, changes the mode. CheckAccountTransfer
 				// then re-wraps or unwraps slots 1 and 2 asynchronously.
-				m_accountTransfer = (_selected.Category == TagCategory.AccountTransfer);
+				m_accountTransfer = (_selected.Category == TagCategory.Transfer);
 				CheckAccountTransfer();
 				SetSumLabel(_selected);
 				SetAddNewLabel(_selected);
@@ -318,7 +318,7 @@ namespace LanraNia.Expenses.GUIScreens
 				case TagCategory.Counterparty: 
 					this.m_categoryList[1] = _selected;
 					break;
-				case TagCategory.AccountTransfer:
+				case TagCategory.Transfer:
 				case TagCategory.Income:
 				case TagCategory.Expense:
 				case TagCategory.Split:
@@ -455,7 +455,7 @@ namespace LanraNia.Expenses.GUIScreens
 				// tags leave it unchanged.
 				if(t.Category == TagCategory.Income ||
 					t.Category == TagCategory.Expense ||
-					t.Category == TagCategory.AccountTransfer)
+					t.Category == TagCategory.Transfer)
 					m_transaction.SetSumSign(t.Sign);
 				// Custom tags do not occupy a category slot, so the category selection is left as
 				// it is.

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using LanraNia.Expenses.GUIEngine;
 using LanraNia.Expenses.GUIEngine.Controls;
+using LanraNia.Expenses.Core;
 using LanraNia.Expenses.Storage;
 
 namespace LanraNia.Expenses.GUIScreens
@@ -72,7 +73,7 @@ namespace LanraNia.Expenses.GUIScreens
 		{
 			m_scr.Context["popup_result_callback"]=this.GetType().Name;
             m_scr.Context["popup_parameter"]=m_IDs;
-            m_scr.m_businessLogic.GetAllTags(TagCategory.Payee, m_callback);			
+            m_scr.m_businessLogic.GetAllTags(TagCategory.Counterparty, m_callback);			
 		}
 
 		#region ICheckedObject Members

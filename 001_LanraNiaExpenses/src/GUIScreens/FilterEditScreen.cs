@@ -282,7 +282,7 @@ namespace LanraNia.Expenses.GUIScreens
             {
                 m_scr.Context["popup_result_callback"] = this.GetType().Name;
                 m_scr.Context["popup_parameter"] = m_IDs;
-                m_scr.m_businessLogic.GetAllTags(new TagCategory[] {TagCategory.Account, TagCategory.Counterparty,TagCategory.Expense}, m_callback);
+                m_scr.m_businessLogic.GetAllTags(new TagCategory[] {TagCategory.Expense, TagCategory.Income, TagCategory.Transfer}, m_callback);
             }
 
             public bool Checked
@@ -333,7 +333,7 @@ namespace LanraNia.Expenses.GUIScreens
         private IBusinessControl CreateListItem(ControlConfig _config)
         {
             LabelButton res = m_builder.CreateFuncButton(_config);
-            res.ContentAlignment = ContentAlignment.Left;
+            res.ContentAlignment = ContentAlignment.MiddleLeft;
             return res;
         }
         /// <summary>

@@ -3,13 +3,10 @@ namespace LanraNia.Expenses.GUIScreens
 	using System;
 	using System.Collections;
 	using System.Xml.Xsl;
-	using System.Windows.Forms;
 	using LanraNia.Expenses.Core;
-	using LanraNia.Expenses.BusinessLogic;
 	using LanraNia.Expenses.Storage;
 	using LanraNia.Expenses.GUIEngine;
 	using LanraNia.Expenses.GUIEngine.Controls;
-	using LanraNia.Expenses.GUIEngine.Graphics;
 
 	public sealed class FilterListScreen : BaseScreen, IScreen {
 

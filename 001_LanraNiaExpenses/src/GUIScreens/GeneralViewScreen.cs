@@ -83,7 +83,7 @@ namespace LanraNia.Expenses.GUIScreens
                     }
                 }
             }
-            else if (_result.SortOrder == TransactionSortOrder.Date)
+            else if (_result.SortOrder == TransactionSortOrder.DateASC)
             {
                 // In date order, anchors on the last entry dated today or earlier, so future-dated
                 // entries sit below the view. Date.Date is midnight, which is never after Now, so
@@ -101,7 +101,7 @@ namespace LanraNia.Expenses.GUIScreens
             m_transactionListCtrl.Init(visibleRow);
 
             // A zero balance gets the income colour.
-            m_balanceButton.SetColor(m_balance.Sum >= 0 ? SkinColor.Income : SkinColor.Expense);
+            m_balanceButton.SetColor(m_balance.Sum >= 0 ? SkinColor.Default : SkinColor.Red);
             m_balanceButton.Label = GetLocalizedString("Total: ") + m_balance;
         }
 

@@ -249,8 +249,8 @@ namespace LanraNia.Expenses.GUIScreens
 			public void DoAction()
 			{
 				MainMenuScreen screen = (MainMenuScreen)ActiveScreen;
-				// The special list covers two categories, special income and special expense.
-				screen.NavigateTagList( new TagCategory[] { TagCategory.SpecialIncome, TagCategory.SpecialExpense }, screen.GetLocalizedString( "special" )  );
+				// The special list covers two categories, split and account transfer.
+				screen.NavigateTagList( new TagCategory[] { TagCategory.Split, TagCategory.Transfer }, screen.GetLocalizedString( "special" )  );
 			}
 
 			public override string ToString()
@@ -264,7 +264,7 @@ namespace LanraNia.Expenses.GUIScreens
 			public void DoAction()
 			{
 				MainMenuScreen screen = (MainMenuScreen)ActiveScreen;
-				screen.NavigateTagList( new TagCategory[] { TagCategory.CustomTag }, screen.GetLocalizedString( "tags" )  );
+				screen.NavigateTagList( new TagCategory[] { TagCategory.Custom }, screen.GetLocalizedString( "tags" )  );
 			}
 
 			public override string ToString()

@@ -285,7 +285,7 @@ namespace LanraNia.Expenses.GUIScreens
 
 			public void DoAction()
 			{
-				((ReportListScreen)BaseScreen.ActiveScreen).NavigateToReport(TagCategory.Payee, TagCategory.Expense);
+				((ReportListScreen)BaseScreen.ActiveScreen).NavigateToReport(TagCategory.Counterparty, TagCategory.Expense);
 			}
 
 			#endregion
@@ -302,7 +302,7 @@ namespace LanraNia.Expenses.GUIScreens
 
 			public void DoAction()
 			{
-				((ReportListScreen)BaseScreen.ActiveScreen).NavigateToReport(TagCategory.Payee, TagCategory.Income);
+				((ReportListScreen)BaseScreen.ActiveScreen).NavigateToReport(TagCategory.Counterparty, TagCategory.Income);
 			}
 
 			#endregion

@@ -124,7 +124,7 @@ namespace LanraNia.Expenses.GUIScreens
 			// The drill path belongs to the old period, so it is dropped and the report returns to
 			// the top level (Group null) before shifting.
 			ClearDrill();
-			m_report.ShiftPeriod(Sign.Positive);
+			m_report.ShiftPeriod(Sign.Plus);
 			m_report.Group = null;
 			m_businessLogic.CalculateReport(m_report, new GetReportResult(BindReport));
 		}
@@ -140,7 +140,7 @@ namespace LanraNia.Expenses.GUIScreens
 				return;
 
 			ClearDrill();
-			m_report.ShiftPeriod(Sign.Negative);
+			m_report.ShiftPeriod(Sign.Minus);
 			m_report.Group = null;
 			m_businessLogic.CalculateReport(m_report, new GetReportResult(BindReport));
 		}
@@ -166,7 +166,7 @@ namespace LanraNia.Expenses.GUIScreens
 				// BindReport pushed this empty group just before jumping to its transactions.
 				// Recalculating it would jump straight back, so one more item is popped to reach
 				// its parent. A null pop returns to the top level.
-				if (m_report.ReportEntries.Count == 0 && m_report.Group.Kind != TagKind.Transaction) // Empty group content
+				if (m_report.ReportEntries.Count == 0 && m_report.Group.Kind != TagKind.Root) // Empty group content
 				{
 					LevelUpProcess(GetDrillItem());
 				}
@@ -188,7 +188,7 @@ namespace LanraNia.Expenses.GUIScreens
 			Context[CONTEXT_KEY_OBJECT_TO_EDIT] = m_report;
 			// A group with no sub-entries is pushed onto the stack and shown directly as
 			// transactions.
-			if (_result.ReportEntries.Count == 0 && _result.Group.Kind!=TagKind.Transaction) // group to tansactions
+			if (_result.ReportEntries.Count == 0 && _result.Group.Kind!=TagKind.Root) // group to tansactions
 			{
 				AddDrillItem(_result.Group);
 				DrillToTransactions(_result.Group);
@@ -233,7 +233,7 @@ namespace LanraNia.Expenses.GUIScreens
 			switch(_filter.Category)
 			{
 				case TagCategory.Account:		flt.AccountIDs    = ids; break;
-				case TagCategory.Payee:			flt.CounterpartIDs= ids; break;
+				case TagCategory.Counterparty:			flt.CounterpartIDs= ids; break;
 				case TagCategory.Custom:		flt.CustomIDs     = ids; break;
 				default: flt.ExpenseIDs = ids; break;
 			}
@@ -311,7 +311,7 @@ namespace LanraNia.Expenses.GUIScreens
 		{
 			// Pushes the current view first, so every branch below can be undone by level up.
 			AddDrillItem(m_currentTag);
-			if (_item.Tag.Kind == TagKind.Transaction)
+			if (_item.Tag.Kind == TagKind.Root)
 			{
 				DrillToTransactions(_item.Tag);
 			}

@@ -62,8 +62,8 @@ namespace LanraNia.Expenses.GUIScreens
             // Any nonzero difference shows the transaction sum in the critical colour. With parts
             // of 30 and 20 and a transaction sum of 45, the difference is 5, so it is shown as
             // critical.
-            SkinColor equalsColor = split.Sum - m_transaction.Sum == 0 ? SkinColor.Subtext : SkinColor.Critical;
-            m_balanceLabel.SetLabels(GetLocalizedString("Split: ") + split, GetLocalizedString("Trans.: ") + m_transaction.SumToString(), SkinColor.Income, equalsColor);
+            SkinColor equalsColor = split.Sum - m_transaction.Sum == 0 ? SkinColor.Default : SkinColor.Red;
+            m_balanceLabel.SetLabels(GetLocalizedString("Split: ") + split, GetLocalizedString("Trans.: ") + m_transaction.SumToString(), SkinColor.Default, equalsColor);
         }
 
         public string ID

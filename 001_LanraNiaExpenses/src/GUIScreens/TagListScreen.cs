@@ -206,7 +206,7 @@ namespace LanraNia.Expenses.GUIScreens
 				return;
 
 			ITag selectedTag = m_tagListCtrl.SelectedObject as ITag;
-			if (selectedTag != null && selectedTag.Category != TagCategory.Unknown)
+			if (selectedTag != null && selectedTag.Category != TagCategory.Account)
 				this.Context[CONTEXT_KEY_SELECTED_TAG] = m_tagListCtrl.SelectedObject;
 			else if (m_root != null)
 				this.Context[CONTEXT_KEY_SELECTED_TAG] = m_root;
@@ -275,7 +275,7 @@ namespace LanraNia.Expenses.GUIScreens
 			switch (m_state)
 			{
 				case State.Selected:
-					if (m_root != null && m_root.Category != TagCategory.Unknown)
+					if (m_root != null && m_root.Category != TagCategory.Account)
 						m_addNewBtn.Label = GetLocalizedString("New sub of ") + selectedTag.Name;
 					// refresh tools
 					this.m_toolbarControls[0].Refresh();
@@ -283,7 +283,7 @@ namespace LanraNia.Expenses.GUIScreens
 					this.m_toolbarControls[2].Refresh();
 					break;
 				// First selection switches to the edit toolbar. Slot 1 is Move for categorized
-				// roots. When there is no root or its category is Unknown, slot 1 is
+				// roots. When there is no root or its category is Account, slot 1 is
 				// SetDefaultAccount instead.
 				case State.Default:
 					m_state = State.Selected;
@@ -291,7 +291,7 @@ namespace LanraNia.Expenses.GUIScreens
 					ClearToolBar();
 
 					m_toolbarControls[0].Object = new ToolbarActionEdit();
-					if (m_root != null && m_root.Category != TagCategory.Unknown)
+					if (m_root != null && m_root.Category != TagCategory.Account)
 					{
 						m_addNewBtn.Label = GetLocalizedString("New sub of ") + selectedTag.Name;
 						m_toolbarControls[1].Object = new ToolbarActionMove();
@@ -314,7 +314,7 @@ namespace LanraNia.Expenses.GUIScreens
 		}
 
 		/// <summary>
-		/// Only tags of Kind Unknown can be deleted. The delete label is hidden for the others, and
+		/// Only tags of Kind User can be deleted. The delete label is hidden for the others, and
 		/// this check stops the prompt for them.
 		/// </summary>
 		private void AskDelete()
@@ -322,7 +322,7 @@ namespace LanraNia.Expenses.GUIScreens
 			if (m_tagListCtrl.SelectedObject == null)
 				return;
 
-			if (((ITag)m_tagListCtrl.SelectedObject).Kind != TagKind.Unknown)
+			if (((ITag)m_tagListCtrl.SelectedObject).Kind != TagKind.User)
 				return;
 
 			m_state = State.Delete;
@@ -432,7 +432,7 @@ namespace LanraNia.Expenses.GUIScreens
 			{
 				TagListScreen screen = (TagListScreen)ActiveScreen;
 				screen.m_selected = (ITag)screen.m_tagListCtrl.SelectedObject;
-				if (screen.m_selected != null && screen.m_selected.Kind != TagKind.Root && screen.m_selected.Category == TagCategory.Unknown )
+				if (screen.m_selected != null && screen.m_selected.Kind != TagKind.Root && screen.m_selected.Category == TagCategory.Account )
 					screen.m_businessLogic.SetDefaultAccount(screen.m_selected, new OperationResult(screen.RefreshList));
 			}
 
@@ -456,7 +456,7 @@ namespace LanraNia.Expenses.GUIScreens
 			public override string ToString()
 			{
 				if (((TagListScreen)ActiveScreen).m_tagListCtrl.SelectedObject != null && 
-					((ITag)((TagListScreen)ActiveScreen).m_tagListCtrl.SelectedObject).Kind != TagKind.Unknown)
+					((ITag)((TagListScreen)ActiveScreen).m_tagListCtrl.SelectedObject).Kind != TagKind.User)
 					return string.Empty;
 
 				return ActiveScreen.GetLocalizedString("delete");

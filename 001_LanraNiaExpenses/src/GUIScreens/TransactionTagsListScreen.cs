@@ -102,7 +102,7 @@ namespace LanraNia.Expenses.GUIScreens
 						// Mirrors the check in Init: after a split carryover to a currency,
 						// accounts are listed for the counterparty, so the pick goes into
 						// CounterpartyTag.
-						if (m_transaction.IncomeExpenseTag.Category == TagCategory.Currency && m_tagCategories[0] == TagCategory.Counterparty) {
+						if (m_transaction.IncomeExpenseTag.Category == TagCategory.Transfer && m_tagCategories[0] == TagCategory.Counterparty) {
 							if (selected == null) {
 								selected = m_transaction.CounterpartyTag;
 							} else {
@@ -195,16 +195,16 @@ namespace LanraNia.Expenses.GUIScreens
 			if (selected != null && current != null) {
 				// A currency needs an account as counterpart. The lookup answers through a
 				// callback, so SetCounterpart closes the screen instead.
-				if (selected.Category == TagCategory.Currency && m_transaction.CounterpartyTag.Category != TagCategory.Account) {
+				if (selected.Category == TagCategory.Transfer && m_transaction.CounterpartyTag.Category != TagCategory.Account) {
 					m_businessLogic.GetRootTag(TagCategory.Account, new GetTagsResult(SetCounterpart));
 					close = false;
-				} else if (m_root.Category == TagCategory.Expense && selected.Category != TagCategory.Currency && m_transaction.CounterpartyTag.Category == TagCategory.Account) {
+				} else if (m_root.Category == TagCategory.Expense && selected.Category != TagCategory.Transfer && m_transaction.CounterpartyTag.Category == TagCategory.Account) {
 					m_businessLogic.GetRootTag(TagCategory.Counterparty, new GetTagsResult(SetCounterpart));
 					close = false;
 				}
 
 				// Other categories keep the amount's current sign.
-				if (selected.Category == TagCategory.Expense || selected.Category == TagCategory.Income || selected.Category == TagCategory.Currency) {
+				if (selected.Category == TagCategory.Expense || selected.Category == TagCategory.Income || selected.Category == TagCategory.Transfer) {
 					m_transaction.SetSumSign(selected.Sign);
 				}
 				// This runs while the counterpart lookup may still be pending.
@@ -226,7 +226,7 @@ namespace LanraNia.Expenses.GUIScreens
 		public void Init()
 		{
 			//if we are navigating from split carryover to currency then accounts are listed instead of counterparties
-			if (m_transaction.IncomeExpenseTag.Category == TagCategory.Currency && m_tagCategories[0] == TagCategory.Counterparty) {
+			if (m_transaction.IncomeExpenseTag.Category == TagCategory.Transfer && m_tagCategories[0] == TagCategory.Counterparty) {
 				m_businessLogic.GetAllTags(new TagCategory[] { TagCategory.Account }, new GetTagsResult(BindTags));
 			} else {
 				m_businessLogic.GetAllTags(m_tagCategories, new GetTagsResult(BindTags));
@@ -264,7 +264,7 @@ namespace LanraNia.Expenses.GUIScreens
 			ITag tag = m_tagListCtrl.SelectedObject as ITag;
 			// Accounts, transfers and currencies offer no sub-entry, so the label falls back to
 			// the screen's root name, or to empty if no root is loaded.
-			if (tag != null &&  tag.Category!=TagCategory.Account && tag.Category!=TagCategory.Transfer && tag.Category!=TagCategory.Currency) {
+			if (tag != null &&  tag.Category!=TagCategory.Account && tag.Category!=TagCategory.Transfer && tag.Category!=TagCategory.Transfer) {
 				if (tag.Kind == TagKind.Root) {
 					m_addNewBtn.Label = GetLocalizedString("New")+" "+tag.Name;
 				} else {

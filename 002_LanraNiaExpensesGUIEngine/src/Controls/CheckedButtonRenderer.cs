@@ -52,7 +52,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
         private void RecalcLabelProperties(Graphics _graphics)
         {
             SizeF m_size = _graphics.MeasureString(m_button.Label, m_provider.GetStandardFont());
-            Rectangle m_labelRectangle = m_provider.GetAlignedContentRectangle(ContentAlignment.MiddleLeft, m_size, m_button.ContentRectangle);
+            Rectangle m_labelRectangle = m_provider.GetAlignedContentRectangle(GUIEngine.ContentAlignment.MiddleLeft, m_size, m_button.ContentRectangle);
             
             m_labelY = m_labelRectangle.Top;
             m_labelX = m_labelRectangle.Left;

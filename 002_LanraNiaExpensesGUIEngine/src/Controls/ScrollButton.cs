@@ -129,6 +129,32 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 		{
 		}
 
+		/// <summary>
+		/// The arrow points in the button's direction, in the middle of its content.
+		/// </summary>
+		public override void ControlSetConfig(ControlConfig config)
+		{
+			Rectangle r = ContentRectangle;
+			int cx = r.X + r.Width / 2;
+			int cy = r.Y + r.Height / 2;
+			int d = Math.Min(r.Width, r.Height) / 4;
+			switch (Direction)
+			{
+				case Direction.Up:
+					m_pointer = new Point[] { new Point(cx - d, cy + d / 2), new Point(cx + d, cy + d / 2), new Point(cx, cy - d / 2) };
+					break;
+				case Direction.Down:
+					m_pointer = new Point[] { new Point(cx - d, cy - d / 2), new Point(cx + d, cy - d / 2), new Point(cx, cy + d / 2) };
+					break;
+				case Direction.Left:
+					m_pointer = new Point[] { new Point(cx + d / 2, cy - d), new Point(cx + d / 2, cy + d), new Point(cx - d / 2, cy) };
+					break;
+				case Direction.Right:
+					m_pointer = new Point[] { new Point(cx - d / 2, cy - d), new Point(cx - d / 2, cy + d), new Point(cx + d / 2, cy) };
+					break;
+			}
+		}
+
 		public override void ControlDispose()
 		{
             m_timer.Tick -= new EventHandler(OnTimerTick);

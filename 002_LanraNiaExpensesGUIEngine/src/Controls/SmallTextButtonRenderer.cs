@@ -19,6 +19,11 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 			m_button = _button;
 		}
 
+		public void Recalc()
+		{
+			m_labelRectangle = m_button.ContentRectangle;
+		}
+
 		public void PaintDefault(PaintEventArgs e)
 		{
 			m_provider.DrawRoundRectangle(m_button.ContentRectangle, e.Graphics, m_provider.GetAlternativeBrush());

@@ -182,7 +182,7 @@ namespace LanraNia.Expenses.GUIScreens.BusinessControls
 
 			public TagKind Kind
 			{
-				get { return TagKind.Expense; }
+				get { return TagKind.User; }
 			}
 
 			public bool HasParent(ITag _parent)
@@ -250,12 +250,12 @@ namespace LanraNia.Expenses.GUIScreens.BusinessControls
 
 			public Sign Sign
 			{
-				get { return Sign.Add; }
+				get { return Sign.Plus; }
 			}
 
 			public TagCategory Category
 			{
-				get { return TagCategory.Other; }
+				get { return TagCategory.Expense; }
 			}
 
 			#endregion

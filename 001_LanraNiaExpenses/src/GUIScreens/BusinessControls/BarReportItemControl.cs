@@ -34,7 +34,7 @@ namespace LanraNia.Expenses.GUIScreens.BusinessControls
 		Color m_itemColor = Color.Blue;
 		Color m_currentColor = Color.Blue;
 		Color m_negativeColor = Color.Red;
-		SkinColor m_labelColor = SkinColor.InputStandard;
+		SkinColor m_labelColor = SkinColor.Default;
 
 		public void SetItemColor(Color _col)
 		{
@@ -54,6 +54,7 @@ namespace LanraNia.Expenses.GUIScreens.BusinessControls
 		public ReportEntry Entry
 		{
 			get { return m_item; }
+			set { m_item = value; }
 		}
 
 		public override void ControlOnPaint(PaintEventArgs e)

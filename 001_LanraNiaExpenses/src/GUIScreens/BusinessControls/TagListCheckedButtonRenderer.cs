@@ -57,7 +57,7 @@ namespace LanraNia.Expenses.GUIScreens.BusinessControls
 
             // The box position and size come from CheckedButtonRenderer, based on the whole client
             // rectangle.
-            CheckedButtonRenderer.CalcCheckedMark(m_button.ClientRectangle, ref m_checkedX, ref m_checkedY, ref m_checkedD);
+            CheckedButtonRenderer.CalcCheckedMark(m_button.ClientRectangle, out m_checkedX, out m_checkedY, out m_checkedD);
         }
 
         private Font GetFont()

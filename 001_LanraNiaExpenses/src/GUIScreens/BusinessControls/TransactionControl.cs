@@ -58,9 +58,9 @@ namespace LanraNia.Expenses.GUIScreens.BusinessControls
                 {
                     sum = m_transaction.SumAccountCurrencyToString();
                     date = m_transaction.Date.ToString();
-                    // A transaction whose income/expense tag is an account is a transfer, so both
+                    // A transaction whose income/expense tag is the transfer tag is a transfer, so both
                     // account names are shown instead.
-                    if(m_transaction.IncomeExpenseTag.Category == TagCategory.Account)
+                    if(m_transaction.IncomeExpenseTag.Category == TagCategory.Transfer)
                     {
                         //Если Transfer, то выводим имя счета откуда и счета куда переводим средства
                         string1 = m_transaction.CounterpartyTag.Name + " -> " + m_transaction.AccountTag.Name;
@@ -71,11 +71,11 @@ namespace LanraNia.Expenses.GUIScreens.BusinessControls
                         string ename = "-"; //Counterparty
                         // Grouping-only tags show "-" in place of a name. The exception is a
                         // personal grouping-only category on the income/expense side.
-                        if(m_transaction.IncomeExpenseTag.Kind != TagKind.GroupingOnly || m_transaction.IncomeExpenseTag.Category == TagCategory.PersonalGroupingOnly)
+                        if(m_transaction.IncomeExpenseTag.Kind != TagKind.Root || m_transaction.IncomeExpenseTag.Category == TagCategory.Split)
                         {
                             iename = m_transaction.IncomeExpenseTag.Name;
                         }
-                        if(m_transaction.CounterpartyTag.Kind != TagKind.GroupingOnly)
+                        if(m_transaction.CounterpartyTag.Kind != TagKind.Root)
                         {
                             ename = m_transaction.CounterpartyTag.Name;
                         }
@@ -199,7 +199,7 @@ namespace LanraNia.Expenses.GUIScreens.BusinessControls
             {
                 return m_provider.GetRedBrush();
             }
-            else if(m_transaction.IncomeExpenseTag.Category == TagCategory.Account)
+            else if(m_transaction.IncomeExpenseTag.Category == TagCategory.Transfer)
             {
                 return m_provider.GetDefaultBrush();
             }

@@ -117,7 +117,7 @@ namespace LanraNia.Expenses
 		{
 			ControlConfig errorConfig = new ControlConfig();
 			errorConfig.ControlID = "errorbox";
-			errorConfig.DrawingMode = DoubleBufferingMode.None;
+			errorConfig.DrawingMode = DoubleBufferingMode.Shared;
 			errorConfig.IsDrawing = true;
 			// For a 240 x 320 screen the box is 180 wide at X = 30, centred, and 45 high at Y =
 			// 22. Width divides before multiplying, so 250 gives 186 rather than 187.
@@ -389,7 +389,7 @@ namespace LanraNia.Expenses
 		public string[] GetKeys(KeyboardMode _layout)
 		{
 			// only alphabet so far
-			if(_layout == KeyboardMode.Alphabetic)
+			if(_layout == KeyboardMode.ABC)
 			{
 				return m_localization.GetKeysAbc();
 			}

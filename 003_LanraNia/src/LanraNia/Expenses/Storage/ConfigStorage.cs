@@ -4,7 +4,6 @@ using System.IO;
 using LanraNia.Expenses.GUIEngine;
 using CompactSerialization;
 using System.Windows.Forms;
-using BusinessLogic;
 using System.Runtime.InteropServices;
 
 namespace LanraNia.Expenses.Storage {

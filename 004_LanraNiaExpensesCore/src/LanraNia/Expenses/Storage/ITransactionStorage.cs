@@ -63,5 +63,7 @@ namespace LanraNia.Expenses.Storage
         /// error comes through the callback.
         /// </summary>
         void ExportToCSV (string _path, ITransactionFilter _filter, OperationResult _callback);
+
+        void Purge(ITransactionFilter _filter, OperationResult _callback);
     }
 }

@@ -181,9 +181,9 @@ namespace LanraNia.Expenses.Storage {
 
 		public void RemoveTag(ITag _tag, OperationResult _callback) {
 			ITagInternal tag = (ITagInternal)_tag;
-			// System tags (any kind but Normal) can't be removed; tags with children or used by a
+			// System tags (any kind but User) can't be removed; tags with children or used by a
 			// transaction can't either.
-			if (tag.Kind != TagKind.Normal) {
+			if (tag.Kind != TagKind.User) {
 				_callback("system tag", tag);
 				return;
 			}
