@@ -76,7 +76,7 @@ namespace LanraNia.Expenses.Core
 		{
 			// Only the date part of the entry is checked. The defaults MinValue and MaxValue let
 			// every date pass.
-			if(_entry.Date.Date < m_startDate || _entry.Date.Date > m_endDate) return false;
+			if(_entry.Date.Date.Date < m_startDate || _entry.Date.Date.Date > m_endDate) return false;
 
 			if(m_accountIDs.Count > 0) 
 			{

@@ -78,6 +78,10 @@ namespace LanraNia.Expenses
 			// under 120 gives 0.
 			BaseControl.HORIZONTAL_BORDER = m_configStorage.ScreenWidth / 120;
 			BaseControl.VERTICAL_BORDER = m_configStorage.ScreenHeight / 120;
+			// The layouts are scaled to the whole working area, so the form fills it, as on the device.
+			StartPosition = FormStartPosition.Manual;
+			Location = Screen.PrimaryScreen.WorkingArea.Location;
+			ClientSize = Screen.PrimaryScreen.WorkingArea.Size;
 
 			// create an error box
 			m_messageBox = CreateErrorBox();
@@ -351,11 +355,11 @@ namespace LanraNia.Expenses
 			// The shell reads lpFile up to the terminating null appended above, and the array
 			// stays pinned until both handles are freed after ShellExecuteEx returns, so freeing
 			// them earlier would leave the shell reading memory that can move.
-			ex.lpFile = new IntPtr(procHandle.AddrOfPinnedObject().ToInt32() + 4);
+			ex.lpFile = procHandle.AddrOfPinnedObject();
 			ex.nShow = 0; // == SW_HIDE
 
 			GCHandle paramHandle = GCHandle.Alloc((_addr + char.MinValue).ToCharArray(), GCHandleType.Pinned);
-			ex.lpParameters = new IntPtr(paramHandle.AddrOfPinnedObject().ToInt32() + 4);
+			ex.lpParameters = paramHandle.AddrOfPinnedObject();
 
 			// try to execute the command
 			ShellExecuteEx(ex);
@@ -398,6 +402,7 @@ namespace LanraNia.Expenses
 			throw new ArgumentException("invalid keyboard mode");
 		}
 
+		[StructLayout(LayoutKind.Sequential)]
 		private sealed class ShellExecuteInfo
 		{
 			/// <summary>
