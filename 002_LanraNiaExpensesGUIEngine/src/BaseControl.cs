@@ -309,8 +309,10 @@ namespace LanraNia.Expenses.GUIEngine {
                 // tell how you are
                 m_drawing.ChildControls.Add ( this ) ;
 
-                // the client rectangle is now in the drawing control's space
+                // the client rectangle is now in the drawing control's space; as for a new
+                // parent, the subclass recalculates with a null config
                 UpdateRectangle ( ) ;
+                ControlSetConfig ( null ) ;
             }
         }
 

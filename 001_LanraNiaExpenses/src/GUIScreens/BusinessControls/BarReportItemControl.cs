@@ -134,6 +134,8 @@ namespace LanraNia.Expenses.GUIScreens.BusinessControls
 			{
 				// Any value that is not a ReportEntry clears the slot.
 				m_item = value as ReportEntry;
+				if (m_item != null)
+					Recalc();
 			}
 		}
 
@@ -150,5 +152,21 @@ namespace LanraNia.Expenses.GUIScreens.BusinessControls
 		}
 
 		public static string BLANK_TAG_LABEL = "-";
+
+		/// <summary>
+		/// The bar's length is the entry's share of the range, at most the whole width; the label
+		/// is drawn over its left end, and a negative sum takes the negative colour.
+		/// </summary>
+		private void Recalc()
+		{
+			Rectangle r = ContentRectangle;
+			decimal share = Math.Min(1, Math.Abs(m_item.Sum.Sum / m_maxRange));
+			m_barRectangle = new Rectangle(r.X, r.Y, (int)(r.Width * share), r.Height);
+			m_currentColor = m_item.Sum.Sum < 0 ? m_negativeColor : m_itemColor;
+			string name = m_item.Tag.Name == null || m_item.Tag.Name.Length == 0 ? BLANK_TAG_LABEL : m_item.Tag.Name;
+			m_label = name + ": " + m_item.Sum;
+			m_labelX = r.X + HORIZONTAL_BORDER;
+			m_labelY = r.Y + (r.Height - m_provider.SmallFontHeight) / 2;
+		}
 	}
 }
