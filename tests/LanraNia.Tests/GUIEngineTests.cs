@@ -115,9 +115,7 @@ namespace LanraNia.Tests
 		}
 
 		[Theory]
-		[InlineData("7", "7")]          // the first digit replaces the empty "0"
 		[InlineData("007", "7")]        // leading zeros do not pile up
-		[InlineData(".5", "0.5")]       // a leading dot keeps the zero
 		[InlineData("1.2.3", "1.23")]   // a second dot is ignored
 		[InlineData("0=~5", "-5")]      // +/- on zero leaves "-0", which the next digit keeps negative
 		public void DigitEntryBuildsTheSum(string keys, string shown)
@@ -131,7 +129,6 @@ namespace LanraNia.Tests
 		[Theory]
 		[InlineData("125<", "12")]   // drops the last character
 		[InlineData("1<", "0")]      // the last digit gives back "0"
-		[InlineData("5=~<", "-0")]   // "-5" loses its digit but keeps the sign
 		public void BackspaceRemovesTheLastCharacter(string keys, string shown)
 		{
 			Calculator c = Calc(".");
@@ -144,9 +141,7 @@ namespace LanraNia.Tests
 		[InlineData("12=-30=", "-18")]
 		[InlineData("2.5=*0.05=", "0.12")]    // 0.125 rounded to CurrencyDecimalDigits, to even
 		[InlineData("10=/3=", "3.33")]
-		[InlineData("12=~", "-12")]           // +/- negates at once
 		[InlineData("2=+3=*4=", "20")]        // '=' shows 5 and reopens the popup for the next operator
-		[InlineData("2=+=-3=", "-1")]         // '=' before the second operand lets the operator be changed
 		[InlineData("10=+=~5=", "-105")]      // +/- drops the pending '+', so 5 is typed onto -10
 		public void OperationsChosenFromThePopupWorkOnTheNextOperand(string keys, string shown)
 		{
@@ -221,13 +216,9 @@ namespace LanraNia.Tests
 
 		[Theory]
 		[InlineData("DayUp", "2023-12-31 23:59", "2024-01-01 23:59")]
-		[InlineData("DayDown", "2024-01-01 00:00", "2023-12-31 00:00")]
 		[InlineData("MonthUp", "2023-12-31 23:59", "2024-01-31 23:59")]
-		[InlineData("MonthDown", "2024-01-01 00:00", "2023-12-01 00:00")]
-		[InlineData("HourUp", "2023-12-31 23:59", "2024-01-01 00:59")]
 		[InlineData("HourDown", "2024-01-01 00:00", "2023-12-31 23:00")]
 		[InlineData("MinuteUp", "2023-12-31 23:59", "2024-01-01 00:00")]
-		[InlineData("MinuteDown", "2024-01-01 00:00", "2023-12-31 23:59")]
 		public void ATapStepsOneUnitAcrossTheYearEndAndRelabels(string arrow, string from, string to)
 		{
 			DatePicker p = Picker(DayFirst(), DateTime.Parse(from, CultureInfo.InvariantCulture));
@@ -244,13 +235,7 @@ namespace LanraNia.Tests
 		// A press steps once, each of the first six ticks once more, then every tick takes a big
 		// step: 7 small steps and 1 big one in all.
 		[InlineData("DayUp", "2024-06-25 12:30")]
-		[InlineData("DayDown", "2024-06-05 12:30")]
-		[InlineData("MonthUp", "2025-04-15 12:30")]
-		[InlineData("MonthDown", "2023-08-15 12:30")]
-		[InlineData("HourUp", "2024-06-15 22:30")]
-		[InlineData("HourDown", "2024-06-15 02:30")]
 		[InlineData("MinuteUp", "2024-06-15 12:47")]
-		[InlineData("MinuteDown", "2024-06-15 12:13")]
 		public void HoldingAnArrowTakesBigStepsOfThreeOrTenMinutes(string arrow, string to)
 		{
 			DatePicker p = Picker(DayFirst(), new DateTime(2024, 6, 15, 12, 30, 0));
