@@ -8,7 +8,7 @@ namespace Expenses {
     /// Choose a directory.
     /// </summary>
     public class FolderDialog:Form {
-        private const String ROOT = @"\";
+        private static readonly String ROOT = Path.DirectorySeparatorChar.ToString();
         private const String PLACEHOLDER = "*";
 
 
