@@ -59,7 +59,7 @@ namespace LanraNia.Expenses.Core
         /// <summary>
         /// Account here means no category shortcut.
         /// </summary>
-        private TagCategory m_expensesFilterShortcut = TagCategory.Account;
+        protected TagCategory m_expensesFilterShortcut = TagCategory.Account;
         public void ExpensesFilterShortcut(TagCategory _category)
         {
             m_expensesFilterShortcut = _category;

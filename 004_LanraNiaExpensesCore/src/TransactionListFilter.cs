@@ -79,6 +79,7 @@ namespace LanraNia.Expenses.Core
 			CurrencyIDs = new ArrayList(_mold.CurrencyIDs);
 			NotesContains = _mold.NotesContains;
 			m_customTagsClause = _mold.m_customTagsClause;
+			m_expensesFilterShortcut = _mold.m_expensesFilterShortcut;
 		}
 
         #endregion
