@@ -199,6 +199,7 @@ namespace LanraNia.Expenses.GUIScreens
             {
                 case State.Delete:
                     m_transaction.RemoveSplit((TransactionEntry) m_transactionListCtrl.SelectedObject);
+                    BindBalance();
                     CancelEdit();
                     break;
             }
