@@ -175,6 +175,40 @@ namespace LanraNia.Tests
 			}
 		}
 
+		/// <summary>
+		/// Types _text on the built-in keyboard, one tap on the key that shows each character
+		/// alone (as the keys stand at that moment).
+		/// </summary>
+		public void Type(string _text)
+		{
+			foreach (char c in _text)
+			{
+				string id = null;
+				for (int i = 0; i < Keyboard.KEY_COUNT && id == null; i++)
+					if (((KeyButton)Find("k_" + i)).Label == c.ToString()) id = "k_" + i;
+				if (id == null) throw new InvalidOperationException("no key " + c);
+				Tap(id);
+			}
+		}
+
+		/// <summary>
+		/// Taps the row of an open drop-down (SelectPopup) whose label starts with _text.
+		/// </summary>
+		public void Pick(string _popup, string _text)
+		{
+			ScrollList list = ((SelectPopup)Find(_popup)).ListCtrl;
+			for (int i = 0; i < list.ChildControls.Count; i++)
+			{
+				IBusinessControl row = list.ChildControls[i] as IBusinessControl;
+				if (row != null && row.Object != null && row.Object.ToString().StartsWith(_text))
+				{
+					Tap(row.ID);
+					return;
+				}
+			}
+			throw new InvalidOperationException("no row " + _text + " in " + _popup);
+		}
+
 		public static object Field(object _owner, string _name)
 		{
 			return _owner.GetType().GetField(_name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_owner);

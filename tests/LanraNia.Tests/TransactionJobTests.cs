@@ -1,0 +1,464 @@
+using System;
+using System.IO;
+using CompactSerialization;
+using LanraNia.Expenses.Core;
+using LanraNia.Expenses.GUIEngine;
+using LanraNia.Expenses.GUIEngine.Controls;
+using LanraNia.Expenses.Storage;
+using Xunit;
+
+namespace LanraNia.Tests
+{
+	/// <summary>
+	/// Jobs 1 to 16 (accounts and transactions), each run from AccountView with taps on the real
+	/// screens, and checked after Quit and a new start where the job stores something; then the
+	/// storage rules they rest on (rates and the schedules' dates are in CoreTests).
+	/// </summary>
+	public class TransactionJobTests
+	{
+		private static readonly DateTime Today = DateTime.Today;
+
+		#region helpers
+
+		/// <summary>"Add new" from AccountView or GeneralView, the sum typed, then the form.</summary>
+		private static void Add(Driver _p, string _digits)
+		{
+			_p.Tap("Add new");
+			foreach (char c in _digits) _p.Tap(c.ToString());
+			_p.Tap("tag_1");
+		}
+
+		/// <summary>A new tag made from the picker of _button, then picked.</summary>
+		private static void NewTag(Driver _p, string _button, string _name)
+		{
+			_p.Tap(_button);
+			_p.Tap("Add new");
+			_p.Type(_name);
+			_p.Tap("textbox");
+			_p.TapRow("tag_list", _name);
+		}
+
+		/// <summary>The register after a new start, as "list" shows it.</summary>
+		private static TransactionEntry[] Register(Driver _p)
+		{
+			if (_p.ScreenID == "AccountView") _p.Tap("list");
+			return (TransactionEntry[])_p.Rows("transaction_list").ToArray(typeof(TransactionEntry));
+		}
+
+		private static string AccountRow(Driver _p, string _name)
+		{
+			foreach (ITag a in _p.Rows("account_list"))
+				if (a.Name == _name) return a.GetBalance().ToString();
+			return null;
+		}
+
+		#endregion
+
+		#region the jobs
+
+		[Fact]
+		public void Job01_TheStartBooksTheMissedInstancesOfASchedule()
+		{
+			string folder = Program.NewFolder();
+			new Driver(folder).Dispose();
+			// The program was closed for five days with a template due every two days.
+			string name = ((GeneralConfig)CompactFormatterServices.ReadObjectFile(Path.Combine(folder, "config.stor"))).MainFileName;
+			MainFileStorage s = new MainFileStorage();
+			s.Load(folder, name);
+			TransactionEntry template = null;
+			s.CreateTransaction((r, b) => template = r[0]);
+			template.Sum = -4;
+			template.Date = new TransactionDate(Today.AddDays(-5));
+			template.Schedule = new NDaysSchedule { N = 2 };
+			template.GenerateID();
+			MainFileStorage.m_mainFile.TransactionEntries.AddSortedByDate(template);
+			MainFileStorage.m_mainFile.ScheduledTransactions.Add(template);
+			s.Save(folder, name);
+
+			using (Driver p = new Driver(folder))
+			{
+				Assert.Equal("Total: ($12.00)", p.Label("balance"));
+				TransactionEntry[] rows = Register(p);
+				Assert.Equal(new[] { Today.AddDays(-5), Today.AddDays(-3), Today.AddDays(-1), Today.AddDays(1) },
+					Array.ConvertAll(rows, t => t.Date.Date));
+				Assert.NotNull(rows[3].Schedule);
+			}
+		}
+
+		[Fact]
+		public void Job02_TheSummaryShowsBalancesUpToTodayAndTheirTotal()
+		{
+			string folder = Program.NewFolder();
+			using (Driver p = new Driver(folder))
+			{
+				Add(p, "12");
+				p.Tap("Save transaction");
+				Add(p, "4");
+				p.Tap("Date");
+				p.Tap(DatePicker.IsMonthBeforeDay() ? "month_up" : "day_up");
+				p.Tap("apply");
+				p.Tap("Save transaction");
+			}
+			using (Driver p = new Driver(folder))
+			{
+				Assert.Equal("($12.00)", AccountRow(p, "Cash"));
+				Assert.Equal("Total: ($12.00)", p.Label("balance"));
+			}
+		}
+
+		[Fact]
+		public void Job03_TappingAnAccountListsItsTransactions()
+		{
+			using (Driver p = new Driver())
+			{
+				Add(p, "12");
+				p.Tap("Save transaction");
+				p.Tap("Add new");
+				p.Tap("7");
+				p.Tap("tag_1");
+				NewTag(p, "Account", "Home");
+				p.Tap("Save transaction");
+				p.Tap("summary");
+
+				p.TapRow("account_list", "Home");
+
+				Assert.Equal("GeneralView", p.ScreenID);
+				Assert.Equal("Home", Register(p)[0].AccountTag.Name);
+				Assert.Single(Register(p));
+				Assert.Equal("Total: ($7.00)", p.Label("balance"));
+				Assert.Equal("clear filter (Home)", p.Label("Add new"));
+			}
+		}
+
+		[Fact]
+		public void Job04_TheRegisterShowsAllWithTheTotalAndClearsAFilter()
+		{
+			using (Driver p = new Driver())
+			{
+				Add(p, "12");
+				p.Tap("Save transaction");
+				p.Tap("summary");
+				p.TapRow("account_list", "Cash");
+				p.Tap("Add new");
+				Assert.Equal("Add new transaction", p.Label("Add new"));
+				p.Tap("summary");
+				Assert.Equal("AccountView", p.ScreenID);
+
+				p.Tap("list");
+
+				Assert.Single(Register(p));
+				Assert.Equal("Total: ($12.00)", p.Label("balance"));
+			}
+		}
+
+		[Fact]
+		public void Job05_ANewTransactionIsSavedFromItsSumAndForm()
+		{
+			string folder = Program.NewFolder();
+			using (Driver p = new Driver(folder))
+			{
+				p.Tap("Add new");
+				Assert.Equal("EditTransactionSum", p.ScreenID);
+				p.Tap("1");
+				p.Tap("2");
+				p.Tap("tag_1");
+				Assert.Equal("Sum: ($12.00)", p.Label("sum"));
+				p.Tap("Save transaction");
+				Assert.Equal("GeneralView", p.ScreenID);
+			}
+			using (Driver p = new Driver(folder))
+			{
+				TransactionEntry saved = Register(p)[0];
+				Assert.Equal(-12, saved.Sum);
+				Assert.Equal("Cash", saved.AccountTag.Name);
+			}
+		}
+
+		[Fact]
+		public void Job06_AnEditedTransactionKeepsItsNewSum()
+		{
+			string folder = Program.NewFolder();
+			using (Driver p = new Driver(folder))
+			{
+				Add(p, "12");
+				p.Tap("Save transaction");
+				p.TapRow("transaction_list", "");
+				p.Tap("toolbar_1");
+				p.Tap("sum");
+				p.Tap("backspace");
+				p.Tap("backspace");
+				p.Tap("9");
+				p.Tap("tag_1");
+				p.Tap("Save transaction");
+			}
+			using (Driver p = new Driver(folder))
+			{
+				Assert.Equal(new decimal[] { -9 }, Array.ConvertAll(Register(p), t => t.Sum));
+			}
+		}
+
+		[Fact]
+		public void Job07_ATransactionIsDeletedOnlyOnYes()
+		{
+			string folder = Program.NewFolder();
+			using (Driver p = new Driver(folder))
+			{
+				Add(p, "12");
+				p.Tap("Save transaction");
+				Add(p, "9");
+				p.Tap("Save transaction");
+				p.TapRow("transaction_list", "");
+				p.Tap("toolbar_3");
+				Assert.Equal("Delete selected?", p.Label("Add new"));
+				p.Tap("cancel");
+				Assert.Equal(2, Register(p).Length);
+				p.TapRow("transaction_list", "");
+				p.Tap("toolbar_3");
+				p.Tap("apply");
+			}
+			using (Driver p = new Driver(folder))
+			{
+				Assert.Equal(new decimal[] { -9 }, Array.ConvertAll(Register(p), t => t.Sum));
+			}
+		}
+
+		[Fact]
+		public void Job08_TheAmountIsWorkedOutOnTheCalculatorInTheChosenCurrency()
+		{
+			using (Driver p = new Driver())
+			{
+				p.Tap("Add new");
+				p.Tap("currency");
+				p.Pick("currency_control", "€");
+				p.Tap("1");
+				p.Tap("2");
+				p.Tap("=");
+				p.Tap("+");
+				p.Tap("3");
+				p.Tap("=");
+				// The calculator's sum key applies, like "apply".
+				p.Tap("transaction_sum");
+
+				Assert.Equal("EditTransaction", p.ScreenID);
+				Assert.Equal("Sum: (€9.00)", p.Label("sum"));
+			}
+		}
+
+		[Fact]
+		public void Job09_AForeignSumIsConvertedWithARateMadeOnTheSpot()
+		{
+			string folder = Program.NewFolder();
+			using (Driver p = new Driver(folder))
+			{
+				p.Tap("Add new");
+				p.Tap("currency");
+				p.Pick("currency_control", "€");
+				p.Tap("1");
+				p.Tap("0");
+				p.Tap("tag_1");
+				p.Tap("Save transaction");
+				Assert.Equal("EditTransactionConvertedSum", p.ScreenID);
+				Assert.Equal("$/€=0", p.Label("rate"));
+				p.Tap("rate");
+				p.Tap("backspace");
+				p.Tap("1");
+				p.Tap(".");
+				p.Tap("2");
+				p.Tap("apply");
+				Assert.Equal("$/€=1.2", p.Label("rate"));
+				Assert.Equal("-8.33", p.Label("transaction_sum"));
+				p.Tap("apply");
+			}
+			using (Driver p = new Driver(folder))
+			{
+				Assert.Equal("Total: ($8.33)", p.Label("balance"));
+				TransactionEntry saved = Register(p)[0];
+				Assert.Equal("€", saved.TransactionCurrency.Label);
+				Assert.Equal(-10, saved.Sum);
+				Assert.Equal(1.2m, MainFileStorage.m_mainFile.Rates[0].RateValue);
+			}
+		}
+
+		[Fact]
+		public void Job10_TheDatePickerSetsTheDate()
+		{
+			string folder = Program.NewFolder();
+			using (Driver p = new Driver(folder))
+			{
+				Add(p, "12");
+				p.Tap("Date");
+				p.Tap(DatePicker.IsMonthBeforeDay() ? "month_down" : "day_down");
+				p.Tap("apply");
+				Assert.Contains(Today.AddDays(-1).ToString("d", TransactionDate.s_format), p.Label("Date"));
+				p.Tap("Save transaction");
+			}
+			using (Driver p = new Driver(folder))
+			{
+				Assert.Equal(Today.AddDays(-1), Register(p)[0].Date.Date.Date);
+			}
+		}
+
+		[Fact]
+		public void Job11_AScheduleIsBookedOnSave()
+		{
+			string folder = Program.NewFolder();
+			using (Driver p = new Driver(folder))
+			{
+				Add(p, "4");
+				p.Tap("Date");
+				p.Tap("Schedule");
+				p.TapRow("category_list", "every N days");
+				p.Tap("up");
+				p.Tap("up");
+				Assert.Equal("3", p.Label("value"));
+				p.Tap("apply");
+				Assert.EndsWith("(scheduled)", p.Label("Date"));
+				p.Tap("Save transaction");
+			}
+			using (Driver p = new Driver(folder))
+			{
+				TransactionEntry[] rows = Register(p);
+				Assert.Equal(new[] { Today, Today.AddDays(3) }, Array.ConvertAll(rows, t => t.Date.Date));
+				Assert.Null(rows[0].Schedule);
+				Assert.Equal(3, ((NDaysSchedule)rows[1].Schedule).N);
+			}
+		}
+
+		[Fact]
+		public void Job12_CategoryPayeeAndAccountArePickedOrMadeInThePicker()
+		{
+			string folder = Program.NewFolder();
+			using (Driver p = new Driver(folder))
+			{
+				Add(p, "12");
+				NewTag(p, "Expense", "Rent");
+				NewTag(p, "Payee", "Tom");
+				p.Tap("Account");
+				p.TapRow("tag_list", "Cash");
+				Assert.Equal("Expense/Income: Rent", p.Label("Expense"));
+				Assert.Equal("Payee: Tom", p.Label("Payee"));
+				p.Tap("Save transaction");
+			}
+			using (Driver p = new Driver(folder))
+			{
+				TransactionEntry saved = Register(p)[0];
+				Assert.Equal(new[] { "Rent", "Tom", "Cash" }, new[] { saved.IncomeExpenseTag.Name, saved.CounterpartyTag.Name, saved.AccountTag.Name });
+				Assert.Equal(TagCategory.Expense, saved.IncomeExpenseTag.Category);
+			}
+		}
+
+		[Fact]
+		public void Job13_ATransferMovesMoneyFromOneAccountToTheOther()
+		{
+			string folder = Program.NewFolder();
+			using (Driver p = new Driver(folder))
+			{
+				Add(p, "50");
+				NewTag(p, "Account", "Home");
+				p.Tap("Expense");
+				p.TapRow("tag_list", "<Account transfer>");
+				p.Tap("Payee");
+				p.TapRow("tag_list", "Cash");
+				Assert.Equal("from Account: Cash", p.Label("Payee"));
+				Assert.Equal("to Account: Home", p.Label("Account"));
+				p.Tap("Save transaction");
+			}
+			using (Driver p = new Driver(folder))
+			{
+				Assert.Equal("($50.00)", AccountRow(p, "Cash"));
+				Assert.Equal("$50.00", AccountRow(p, "Home"));
+				Assert.Equal("Total: $0.00", p.Label("balance"));
+			}
+		}
+
+		[Fact]
+		public void Job14_CustomTagsAreTickedAndKept()
+		{
+			string folder = Program.NewFolder();
+			using (Driver p = new Driver(folder))
+			{
+				Add(p, "12");
+				p.Tap("Custom tags");
+				p.Tap("Add new");
+				p.Type("Home");
+				p.Tap("textbox");
+				p.TapRow("filter_list", "Home");
+				p.Tap("apply");
+				Assert.Equal("tags: Home, ", p.Label("Custom tags"));
+				p.Tap("Save transaction");
+			}
+			using (Driver p = new Driver(folder))
+			{
+				Assert.Equal("Home", Register(p)[0].CustomTags[0].Name);
+			}
+		}
+
+		[Fact]
+		public void Job15_NotesAreTypedOnTheBuiltInKeyboard()
+		{
+			string folder = Program.NewFolder();
+			using (Driver p = new Driver(folder))
+			{
+				Add(p, "12");
+				p.Tap("Notes");
+				p.Type("Hotel");
+				p.Tap("textbox");
+				Assert.Equal("Notes: Hotel", p.Label("Notes"));
+				p.Tap("Save transaction");
+			}
+			using (Driver p = new Driver(folder))
+			{
+				Assert.Equal("Hotel", Register(p)[0].Notes);
+			}
+		}
+
+		[Fact]
+		public void Job16_ASplitIsMadeInSplitListAndSavedWithTheTransaction()
+		{
+			string folder = Program.NewFolder();
+			using (Driver p = new Driver(folder))
+			{
+				Add(p, "12");
+				p.Tap("Expense");
+				p.TapRow("tag_list", "<Split>");
+				Assert.Equal("Split: $0.00", p.Label("split_sum"));
+				p.Tap("split_sum");
+				Assert.Equal("SplitList", p.ScreenID);
+				foreach (string d in new[] { "5", "7", "2" })
+				{
+					p.Tap("Add new");
+					p.Tap("sum");
+					p.Tap(d);
+					p.Tap("apply");
+					p.Tap("Save split");
+				}
+				// The first part is deleted, the next becomes 6, and the sum follows the parts.
+				p.TapRow("transaction_list", "");
+				p.Tap("toolbar_3");
+				p.Tap("apply");
+				Assert.Equal("Split: ($9.00)", Driver.Field(p.Find("balance"), "m_label1"));
+				p.TapRow("transaction_list", "");
+				p.Tap("toolbar_1");
+				p.Tap("sum");
+				p.Tap("backspace");
+				p.Tap("6");
+				p.Tap("apply");
+				p.Tap("Save split");
+				p.Tap("Adjust");
+				p.Tap("toolbar_1");
+				Assert.Equal("Split: ($8.00)", p.Label("split_sum"));
+				p.Tap("Save transaction");
+				Assert.Equal("GeneralView", p.ScreenID);
+			}
+			using (Driver p = new Driver(folder))
+			{
+				TransactionEntry saved = Register(p)[0];
+				Assert.Equal(-8, saved.Sum);
+				Assert.Equal(new decimal[] { -6, -2 }, new[] { saved.Split[0].Sum, saved.Split[1].Sum });
+				Assert.Equal("Total: ($8.00)", p.Label("balance"));
+			}
+		}
+
+		#endregion
+	}
+}
