@@ -61,7 +61,8 @@ namespace LanraNia.Tests
 		{
 			string folder = Program.NewFolder();
 			new Driver(folder).Dispose();
-			// The program was closed for five days with a template due every two days.
+			// While the program was closed, a template due every two days from five days ago came
+			// due three times.
 			string name = ((GeneralConfig)CompactFormatterServices.ReadObjectFile(Path.Combine(folder, "config.stor"))).MainFileName;
 			MainFileStorage s = new MainFileStorage();
 			s.Load(folder, name);
@@ -113,9 +114,7 @@ namespace LanraNia.Tests
 			{
 				Add(p, "12");
 				p.Tap("Save transaction");
-				p.Tap("Add new");
-				p.Tap("7");
-				p.Tap("tag_1");
+				Add(p, "7");
 				NewTag(p, "Account", "Home");
 				p.Tap("Save transaction");
 				p.Tap("summary");
@@ -123,8 +122,7 @@ namespace LanraNia.Tests
 				p.TapRow("account_list", "Home");
 
 				Assert.Equal("GeneralView", p.ScreenID);
-				Assert.Equal("Home", Register(p)[0].AccountTag.Name);
-				Assert.Single(Register(p));
+				Assert.Equal("Home", Assert.Single(Register(p)).AccountTag.Name);
 				Assert.Equal("Total: ($7.00)", p.Label("balance"));
 				Assert.Equal("clear filter (Home)", p.Label("Add new"));
 			}
@@ -137,6 +135,8 @@ namespace LanraNia.Tests
 			{
 				Add(p, "12");
 				p.Tap("Save transaction");
+				Add(p, "9");
+				p.Tap("Save transaction");
 				p.Tap("summary");
 				p.TapRow("account_list", "Cash");
 				p.Tap("Add new");
@@ -146,8 +146,8 @@ namespace LanraNia.Tests
 
 				p.Tap("list");
 
-				Assert.Single(Register(p));
-				Assert.Equal("Total: ($12.00)", p.Label("balance"));
+				Assert.Equal(2, Register(p).Length);
+				Assert.Equal("Total: ($21.00)", p.Label("balance"));
 			}
 		}
 
@@ -457,6 +457,134 @@ namespace LanraNia.Tests
 				Assert.Equal(new decimal[] { -6, -2 }, new[] { saved.Split[0].Sum, saved.Split[1].Sum });
 				Assert.Equal("Total: ($8.00)", p.Label("balance"));
 			}
+		}
+
+		#endregion
+
+		#region the rules they rest on
+
+		private static void Ok(string _error, object _obj) { Assert.Null(_error); }
+
+		private static TransactionEntry NewEntry(MainFileStorage _s, decimal _sum, DateTime _date)
+		{
+			TransactionEntry te = null;
+			_s.CreateTransaction((r, b) => te = r[0]);
+			te.Sum = _sum;
+			te.Date = new TransactionDate(_date);
+			return te;
+		}
+
+		private static string Refusal(MainFileStorage _s, TransactionEntry _entry)
+		{
+			string saved = null, applied = null;
+			_s.SaveTransaction(_entry, (e, o) => saved = e);
+			_s.ApplyCurrencyRatesToTransaction(_entry, (e, te, r) => applied = e);
+			Assert.Equal(saved, applied);
+			return saved;
+		}
+
+		[Fact]
+		public void SaveTransaction_RefusesAnEntryAndSaysWhy()
+		{
+			string folder;
+			MainFileStorage s = Program.LoadNew(false, out folder);
+			MainFile m = MainFileStorage.m_mainFile;
+			int count = m.TransactionEntries.Count;
+
+			TransactionEntry te = NewEntry(s, -10, Today);
+			te.TransactionCurrency = m.Currencies[1];
+			te.SetSumInAccountCurrency(12);
+			Assert.Equal("amount has wrong sign", Refusal(s, te));
+
+			te = NewEntry(s, -10, Today);
+			te.AccountTag = m.FindRoot(TagCategory.Account);
+			Assert.Equal("account not set", Refusal(s, te));
+
+			// A transfer needs an account below the root on the other side, not a payee or the root.
+			te = NewEntry(s, 10, Today);
+			te.IncomeExpenseTag = m.FindRoot(TagCategory.Transfer);
+			Assert.Equal("account not set", Refusal(s, te));
+			te.CounterpartyTag = m.FindRoot(TagCategory.Account);
+			Assert.Equal("account not set", Refusal(s, te));
+
+			te = NewEntry(s, -10, Today);
+			te.GenerateID();
+			s.SaveTransaction(te, (e, o) => Assert.Equal("can't find transaction", e));
+
+			Assert.Equal(count, m.TransactionEntries.Count);
+		}
+
+		[Fact]
+		public void SplitTotal_IsThePartsSumAndMustEqualTheTransactionsSum()
+		{
+			string folder;
+			MainFileStorage s = Program.LoadNew(false, out folder);
+			MainFile m = MainFileStorage.m_mainFile;
+			TransactionEntry te = NewEntry(s, -12, Today);
+			te.IncomeExpenseTag = m.FindRoot(TagCategory.Split);
+			TransactionEntry first = null;
+			foreach (decimal part in new decimal[] { -5, -8 })
+			{
+				TransactionEntry split = null;
+				s.CreateSplit(te, (r, b) => split = r[0]);
+				split.Sum = part;
+				te.SaveSplit(split);
+				if (first == null) first = split;
+			}
+			Assert.Equal(-13, te.RecalcSplitSum().Sum);
+			Assert.Equal(m.Currencies[0], te.RecalcSplitSum().Currency);
+			Assert.Equal("invalid split total", Refusal(s, te));
+
+			// A part saved again keeps its place.
+			first.Sum = -4;
+			te.SaveSplit(first);
+			Assert.Equal(2, te.Split.Count);
+			s.SaveTransaction(te, Ok);
+			Assert.Equal(-12, m.TransactionEntries[0].RecalcSplitSum().Sum);
+
+			// The last part removed drops the split, whose total is then 0.
+			te.RemoveSplit(te.Split[0]);
+			te.RemoveSplit(te.Split[0]);
+			Assert.Null(te.Split);
+			Assert.Equal(0, te.RecalcSplitSum().Sum);
+		}
+
+		[Fact]
+		public void Schedule_BookingFollowsTheTemplateAsItIsEditedOrDeleted()
+		{
+			string folder;
+			MainFileStorage s = Program.LoadNew(false, out folder);
+			MainFile m = MainFileStorage.m_mainFile;
+			TransactionEntry plain = NewEntry(s, -3, Today.AddDays(-5));
+			s.SaveTransaction(plain, Ok);
+
+			// An entry edited into a template is booked at once: days -5, -3 and -1.
+			TransactionEntry clone = null;
+			s.EditTransaction(plain, (r, b) => clone = r[0]);
+			clone.Schedule = new NDaysSchedule { N = 2 };
+			s.SaveTransaction(clone, Ok);
+			Assert.Same(plain, m.ScheduledTransactions[0]);
+			Assert.Equal(4, m.TransactionEntries.Count);
+			Assert.Equal(Today.AddDays(1), plain.Date.Date);
+
+			// Edited back to a single entry, it leaves the templates.
+			s.EditTransaction(plain, (r, b) => clone = r[0]);
+			clone.Schedule = null;
+			clone.Date = new TransactionDate(Today.AddDays(-9));
+			s.SaveTransaction(clone, Ok);
+			Assert.Equal(0, m.ScheduledTransactions.Count);
+			Assert.Same(plain, m.TransactionEntries[0]);
+
+			// A deleted template is booked no more.
+			TransactionEntry template = NewEntry(s, -7, Today.AddDays(3));
+			template.Schedule = new NDaysSchedule { N = 1 };
+			s.SaveTransaction(template, Ok);
+			s.RemoveTransaction(template, Ok);
+			Assert.Equal(0, m.ScheduledTransactions.Count);
+			Assert.DoesNotContain(template, m.TransactionEntries.AsArray.ToArray());
+			TransactionEntryCollection booked = null;
+			s.InsertScheduledTransactions((r, b) => booked = r);
+			Assert.Equal(0, booked.Count);
 		}
 
 		#endregion
