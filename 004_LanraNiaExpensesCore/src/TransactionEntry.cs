@@ -407,7 +407,14 @@ namespace LanraNia.Expenses.Core
 			else
 				m_schedule = null;
 			if (_mold.m_split != null)
+			{
 				m_split = _mold.m_split.Clone();
+				for(int i = 0; i < m_split.Count; ++i)
+				{
+					m_split.Set(i, m_split[i].Clone());
+					m_split[i].m_parent = this;
+				}
+			}
 			else
 				m_split = null;
 			m_notes = _mold.m_notes;
