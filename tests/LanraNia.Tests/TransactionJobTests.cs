@@ -550,6 +550,31 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
+		public void EditTransaction_TheCopyOfASplitHasPartsOfItsOwn()
+		{
+			string folder;
+			MainFileStorage s = Program.LoadNew(false, out folder);
+			TransactionEntry te = NewEntry(s, -5, Today);
+			te.IncomeExpenseTag = MainFileStorage.m_mainFile.FindRoot(TagCategory.Split);
+			TransactionEntry part = null;
+			s.CreateSplit(te, (r, b) => part = r[0]);
+			part.Sum = -5;
+			te.SaveSplit(part);
+			s.SaveTransaction(te, Ok);
+
+			TransactionEntry copy = null;
+			s.EditTransaction(te, (r, b) => copy = r[0]);
+			copy.Split[0].Sum = -6;
+			Assert.Equal(-5, te.Split[0].Sum);
+			Assert.Same(copy, copy.Split[0].Parent);
+
+			copy.Sum = -6;
+			s.SaveTransaction(copy, Ok);
+			Assert.Equal(-6, te.Split[0].Sum);
+			Assert.Same(te, te.Split[0].Parent);
+		}
+
+		[Fact]
 		public void Schedule_BookingFollowsTheTemplateAsItIsEditedOrDeleted()
 		{
 			string folder;
