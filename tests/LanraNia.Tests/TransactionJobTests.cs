@@ -20,6 +20,11 @@ namespace LanraNia.Tests
 
 		#region helpers
 
+		private static void Taps(Driver _p, params string[] _ids)
+		{
+			foreach (string id in _ids) _p.Tap(id);
+		}
+
 		/// <summary>"Add new" from AccountView or GeneralView, the sum typed, then the form.</summary>
 		private static void Add(Driver _p, string _digits)
 		{
@@ -95,10 +100,7 @@ namespace LanraNia.Tests
 				Add(p, "12");
 				p.Tap("Save transaction");
 				Add(p, "4");
-				p.Tap("Date");
-				p.Tap(DatePicker.IsMonthBeforeDay() ? "month_up" : "day_up");
-				p.Tap("apply");
-				p.Tap("Save transaction");
+				Taps(p, "Date", DatePicker.IsMonthBeforeDay() ? "month_up" : "day_up", "apply", "Save transaction");
 			}
 			using (Driver p = new Driver(folder))
 			{
@@ -116,8 +118,7 @@ namespace LanraNia.Tests
 				p.Tap("Save transaction");
 				Add(p, "7");
 				NewTag(p, "Account", "Home");
-				p.Tap("Save transaction");
-				p.Tap("summary");
+				Taps(p, "Save transaction", "summary");
 
 				p.TapRow("account_list", "Home");
 
@@ -136,8 +137,7 @@ namespace LanraNia.Tests
 				Add(p, "12");
 				p.Tap("Save transaction");
 				Add(p, "9");
-				p.Tap("Save transaction");
-				p.Tap("summary");
+				Taps(p, "Save transaction", "summary");
 				p.TapRow("account_list", "Cash");
 				p.Tap("Add new");
 				Assert.Equal("Add new transaction", p.Label("Add new"));
@@ -159,9 +159,7 @@ namespace LanraNia.Tests
 			{
 				p.Tap("Add new");
 				Assert.Equal("EditTransactionSum", p.ScreenID);
-				p.Tap("1");
-				p.Tap("2");
-				p.Tap("tag_1");
+				Taps(p, "1", "2", "tag_1");
 				Assert.Equal("Sum: ($12.00)", p.Label("sum"));
 				p.Tap("Save transaction");
 				Assert.Equal("GeneralView", p.ScreenID);
@@ -183,13 +181,7 @@ namespace LanraNia.Tests
 				Add(p, "12");
 				p.Tap("Save transaction");
 				p.TapRow("transaction_list", "");
-				p.Tap("toolbar_1");
-				p.Tap("sum");
-				p.Tap("backspace");
-				p.Tap("backspace");
-				p.Tap("9");
-				p.Tap("tag_1");
-				p.Tap("Save transaction");
+				Taps(p, "toolbar_1", "sum", "backspace", "backspace", "9", "tag_1", "Save transaction");
 			}
 			using (Driver p = new Driver(folder))
 			{
@@ -213,8 +205,7 @@ namespace LanraNia.Tests
 				p.Tap("cancel");
 				Assert.Equal(2, Register(p).Length);
 				p.TapRow("transaction_list", "");
-				p.Tap("toolbar_3");
-				p.Tap("apply");
+				Taps(p, "toolbar_3", "apply");
 			}
 			using (Driver p = new Driver(folder))
 			{
@@ -227,15 +218,9 @@ namespace LanraNia.Tests
 		{
 			using (Driver p = new Driver())
 			{
-				p.Tap("Add new");
-				p.Tap("currency");
+				Taps(p, "Add new", "currency");
 				p.Pick("currency_control", "€");
-				p.Tap("1");
-				p.Tap("2");
-				p.Tap("=");
-				p.Tap("+");
-				p.Tap("3");
-				p.Tap("=");
+				Taps(p, "1", "2", "=", "+", "3", "=");
 				// The calculator's sum key applies, like "apply".
 				p.Tap("transaction_sum");
 
@@ -250,21 +235,12 @@ namespace LanraNia.Tests
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
 			{
-				p.Tap("Add new");
-				p.Tap("currency");
+				Taps(p, "Add new", "currency");
 				p.Pick("currency_control", "€");
-				p.Tap("1");
-				p.Tap("0");
-				p.Tap("tag_1");
-				p.Tap("Save transaction");
+				Taps(p, "1", "0", "tag_1", "Save transaction");
 				Assert.Equal("EditTransactionConvertedSum", p.ScreenID);
 				Assert.Equal("$/€=0", p.Label("rate"));
-				p.Tap("rate");
-				p.Tap("backspace");
-				p.Tap("1");
-				p.Tap(".");
-				p.Tap("2");
-				p.Tap("apply");
+				Taps(p, "rate", "backspace", "1", ".", "2", "apply");
 				Assert.Equal("$/€=1.2", p.Label("rate"));
 				Assert.Equal("-8.33", p.Label("transaction_sum"));
 				p.Tap("apply");
@@ -286,9 +262,7 @@ namespace LanraNia.Tests
 			using (Driver p = new Driver(folder))
 			{
 				Add(p, "12");
-				p.Tap("Date");
-				p.Tap(DatePicker.IsMonthBeforeDay() ? "month_down" : "day_down");
-				p.Tap("apply");
+				Taps(p, "Date", DatePicker.IsMonthBeforeDay() ? "month_down" : "day_down", "apply");
 				Assert.Contains(Today.AddDays(-1).ToString("d", TransactionDate.s_format), p.Label("Date"));
 				p.Tap("Save transaction");
 			}
@@ -305,11 +279,9 @@ namespace LanraNia.Tests
 			using (Driver p = new Driver(folder))
 			{
 				Add(p, "4");
-				p.Tap("Date");
-				p.Tap("Schedule");
+				Taps(p, "Date", "Schedule");
 				p.TapRow("category_list", "every N days");
-				p.Tap("up");
-				p.Tap("up");
+				Taps(p, "up", "up");
 				Assert.Equal("3", p.Label("value"));
 				p.Tap("apply");
 				Assert.EndsWith("(scheduled)", p.Label("Date"));
@@ -378,8 +350,7 @@ namespace LanraNia.Tests
 			using (Driver p = new Driver(folder))
 			{
 				Add(p, "12");
-				p.Tap("Custom tags");
-				p.Tap("Add new");
+				Taps(p, "Custom tags", "Add new");
 				p.Type("Home");
 				p.Tap("textbox");
 				p.TapRow("filter_list", "Home");
@@ -425,27 +396,13 @@ namespace LanraNia.Tests
 				p.Tap("split_sum");
 				Assert.Equal("SplitList", p.ScreenID);
 				foreach (string d in new[] { "5", "7", "2" })
-				{
-					p.Tap("Add new");
-					p.Tap("sum");
-					p.Tap(d);
-					p.Tap("apply");
-					p.Tap("Save split");
-				}
+					Taps(p, "Add new", "sum", d, "apply", "Save split");
 				// The first part is deleted, the next becomes 6, and the sum follows the parts.
 				p.TapRow("transaction_list", "");
-				p.Tap("toolbar_3");
-				p.Tap("apply");
+				Taps(p, "toolbar_3", "apply");
 				Assert.Equal("Split: ($9.00)", Driver.Field(p.Find("balance"), "m_label1"));
 				p.TapRow("transaction_list", "");
-				p.Tap("toolbar_1");
-				p.Tap("sum");
-				p.Tap("backspace");
-				p.Tap("6");
-				p.Tap("apply");
-				p.Tap("Save split");
-				p.Tap("Adjust");
-				p.Tap("toolbar_1");
+				Taps(p, "toolbar_1", "sum", "backspace", "6", "apply", "Save split", "Adjust", "toolbar_1");
 				Assert.Equal("Split: ($8.00)", p.Label("split_sum"));
 				p.Tap("Save transaction");
 				Assert.Equal("GeneralView", p.ScreenID);
