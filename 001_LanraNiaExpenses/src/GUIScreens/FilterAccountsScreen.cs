@@ -128,7 +128,7 @@ namespace LanraNia.Expenses.GUIScreens
 	
 		public void DoAction()
 		{
-            m_scr.m_businessLogic.GetTags(TagCategory.Custom, m_callback);			
+            m_scr.m_businessLogic.GetAllTags(TagCategory.Custom, m_callback);			
 		}
 
 		#region ICheckedObject Members
