@@ -56,9 +56,9 @@ namespace LanraNia.Expenses.GUIScreens
             if ( m_disposed )
                 return;
 
-            // Preselects the first currency returned, so Save has a currency even if the user
-            // never opens the popup.
-            m_currencyBtn.Object = _result[0];
+            // Preselects the tag's own currency, or for a new tag the first one returned, so Save
+            // has a currency even if the user never opens the popup.
+            m_currencyBtn.Object = m_tag.Currency != null ? m_tag.Currency : _result[0];
             // Until this arrives, m_currencyList is null and CurrencySelect only hides the popup.
             m_currencyList = _result.AsArray;
         }
