@@ -175,6 +175,56 @@ namespace LanraNia.Tests
 			}
 		}
 
+		/// <summary>
+		/// Types _text on the screen's built-in keyboard: each character is tapped on the key that
+		/// shows it, once per step of the key's cycle, and the key is left to settle.
+		/// </summary>
+		public void Type(string _text)
+		{
+			foreach (char ch in _text)
+			{
+				KeyButton key = null;
+				for (int k = 0; key == null; k++)
+				{
+					KeyButton candidate = (KeyButton)Find("k_" + k);
+					if (candidate == null) throw new InvalidOperationException("no key for " + ch);
+					if (candidate.Label.IndexOf(ch) >= 0) key = candidate;
+				}
+				for (int i = 0; i <= key.Label.IndexOf(ch); i++) Tap(key.ID);
+				WaitFor(() => Field(key, "m_state").ToString() == "NewKey");
+			}
+		}
+
+		/// <summary>
+		/// Taps the row of an open select popup whose label starts with _text.
+		/// </summary>
+		public void TapPopupRow(string _popup, string _text)
+		{
+			ScrollList list = ((SelectPopup)Find(_popup)).ListCtrl;
+			for (int i = 0; i < list.ChildControls.Count; i++)
+			{
+				IBusinessControl row = list.ChildControls[i] as IBusinessControl;
+				if (row != null && row.Object != null && row.Object.ToString().StartsWith(_text))
+				{
+					Tap(list.ChildControls[i].ID);
+					return;
+				}
+			}
+			throw new InvalidOperationException("no row " + _text + " in " + _popup);
+		}
+
+		/// <summary>
+		/// The text of the program's error box, or null while it is hidden.
+		/// </summary>
+		public string Error
+		{
+			get
+			{
+				LabelButton box = (LabelButton)Field(Form, "m_messageBox");
+				return box.Visible ? box.Label : null;
+			}
+		}
+
 		public static object Field(object _owner, string _name)
 		{
 			return _owner.GetType().GetField(_name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_owner);
