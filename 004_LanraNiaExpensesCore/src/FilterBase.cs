@@ -74,9 +74,9 @@ namespace LanraNia.Expenses.Core
 		/// </summary>
 		protected bool IsInFilterBase(TransactionEntry _entry)
 		{
-			// Only the date part of the entry is checked. The defaults MinValue and MaxValue let
+			// Only the date parts are compared. The defaults MinValue and MaxValue let
 			// every date pass.
-			if(_entry.Date.Date.Date < m_startDate || _entry.Date.Date.Date > m_endDate) return false;
+			if(_entry.Date.Date.Date < m_startDate.Date || _entry.Date.Date.Date > m_endDate.Date) return false;
 
 			if(m_accountIDs.Count > 0) 
 			{

@@ -219,7 +219,7 @@ namespace LanraNia.Tests
 			using (Driver p = new Driver())
 			{
 				Taps(p, "Add new", "currency");
-				p.Pick("currency_control", "€");
+				p.TapPopupRow("currency_control", "€");
 				Taps(p, "1", "2", "=", "+", "3", "=");
 				// The calculator's sum key applies, like "apply".
 				p.Tap("transaction_sum");
@@ -236,7 +236,7 @@ namespace LanraNia.Tests
 			using (Driver p = new Driver(folder))
 			{
 				Taps(p, "Add new", "currency");
-				p.Pick("currency_control", "€");
+				p.TapPopupRow("currency_control", "€");
 				Taps(p, "1", "0", "tag_1", "Save transaction");
 				Assert.Equal("EditTransactionConvertedSum", p.ScreenID);
 				Assert.Equal("$/€=0", p.Label("rate"));
