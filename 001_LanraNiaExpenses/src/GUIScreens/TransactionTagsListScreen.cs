@@ -99,7 +99,7 @@ namespace LanraNia.Expenses.GUIScreens
 			if (m_root != null) {
 				switch (m_root.Category) {
 					case TagCategory.Account:
-						// Mirrors the check in Init: after a split carryover to a currency,
+						// Mirrors the check in Init: for a transfer,
 						// accounts are listed for the counterparty, so the pick goes into
 						// CounterpartyTag.
 						if (m_transaction.IncomeExpenseTag.Category == TagCategory.Transfer && m_tagCategories[0] == TagCategory.Counterparty) {
@@ -193,7 +193,7 @@ namespace LanraNia.Expenses.GUIScreens
 			bool close = true;
 			// If either tag is missing, nothing is written and the screen just closes.
 			if (selected != null && current != null) {
-				// A currency needs an account as counterpart. The lookup answers through a
+				// A transfer needs an account as counterpart. The lookup answers through a
 				// callback, so SetCounterpart closes the screen instead.
 				if (selected.Category == TagCategory.Transfer && m_transaction.CounterpartyTag.Category != TagCategory.Account) {
 					m_businessLogic.GetRootTag(TagCategory.Account, new GetTagsResult(SetCounterpart));
@@ -225,7 +225,7 @@ namespace LanraNia.Expenses.GUIScreens
 
 		public void Init()
 		{
-			//if we are navigating from split carryover to currency then accounts are listed instead of counterparties
+			//for a transfer accounts are listed instead of counterparties
 			if (m_transaction.IncomeExpenseTag.Category == TagCategory.Transfer && m_tagCategories[0] == TagCategory.Counterparty) {
 				m_businessLogic.GetAllTags(new TagCategory[] { TagCategory.Account }, new GetTagsResult(BindTags));
 			} else {
@@ -262,9 +262,9 @@ namespace LanraNia.Expenses.GUIScreens
 		private void SetAddButton()
 		{
 			ITag tag = m_tagListCtrl.SelectedObject as ITag;
-			// Accounts, transfers and currencies offer no sub-entry, so the label falls back to
+			// Accounts and transfers offer no sub-entry, so the label falls back to
 			// the screen's root name, or to empty if no root is loaded.
-			if (tag != null &&  tag.Category!=TagCategory.Account && tag.Category!=TagCategory.Transfer && tag.Category!=TagCategory.Transfer) {
+			if (tag != null &&  tag.Category!=TagCategory.Account && tag.Category!=TagCategory.Transfer) {
 				if (tag.Kind == TagKind.Root) {
 					m_addNewBtn.Label = GetLocalizedString("New")+" "+tag.Name;
 				} else {
