@@ -106,17 +106,21 @@ namespace LanraNia.Tests
 		/// </summary>
 		public void TapRow(string _list, string _text)
 		{
-			IControl list = Find(_list);
-			for (int i = 0; i < list.ChildControls.Count; i++)
+			TapRow(Find(_list), _list, _text);
+		}
+
+		private void TapRow(IControl _list, string _name, string _text)
+		{
+			for (int i = 0; i < _list.ChildControls.Count; i++)
 			{
-				IBusinessControl row = list.ChildControls[i] as IBusinessControl;
+				IBusinessControl row = _list.ChildControls[i] as IBusinessControl;
 				if (row != null && row.Object != null && row.Object.ToString().StartsWith(_text))
 				{
-					Tap(list.ChildControls[i].ID);
+					Tap(_list.ChildControls[i].ID);
 					return;
 				}
 			}
-			throw new InvalidOperationException("no row " + _text + " in " + _list);
+			throw new InvalidOperationException("no row " + _text + " in " + _name);
 		}
 
 		public ArrayList Rows(string _list)
@@ -163,8 +167,9 @@ namespace LanraNia.Tests
 			object model = Field(Form, "m_model");
 			System.Threading.Thread worker = (System.Threading.Thread)Field(model, "m_main");
 			Form.Quit();
-			Pump();
-			worker.Join();
+			// The worker may still be handing a result back through Invoke, so the form's thread
+			// keeps running until the worker has saved and ended.
+			while (!worker.Join(10)) Application.DoEvents();
 		}
 
 		public void Dispose()
@@ -200,17 +205,7 @@ namespace LanraNia.Tests
 		/// </summary>
 		public void TapPopupRow(string _popup, string _text)
 		{
-			ScrollList list = ((SelectPopup)Find(_popup)).ListCtrl;
-			for (int i = 0; i < list.ChildControls.Count; i++)
-			{
-				IBusinessControl row = list.ChildControls[i] as IBusinessControl;
-				if (row != null && row.Object != null && row.Object.ToString().StartsWith(_text))
-				{
-					Tap(list.ChildControls[i].ID);
-					return;
-				}
-			}
-			throw new InvalidOperationException("no row " + _text + " in " + _popup);
+			TapRow(((SelectPopup)Find(_popup)).ListCtrl, _popup, _text);
 		}
 
 		/// <summary>
