@@ -40,28 +40,16 @@ namespace LanraNia.Tests
 
 		#region helpers
 
-		private static void Ok(string _error, object _obj) { Assert.Null(_error); }
+		private static void Ok(string _error, object _obj) { Program.Ok(_error, _obj); }
 
 		private ITag NewTag(TagCategory _category, string _name, Currency _currency = null)
 		{
-			ITag tag = null;
-			S.CreateTag(r => tag = r[0]);
-			tag.Name = _name;
-			tag.Currency = _currency;
-			S.SaveTag(tag, M.FindRoot(_category), Ok);
-			return tag;
+			return Program.NewTag(S, M.FindRoot(_category), _name, _currency);
 		}
 
 		private CurrencyRate NewRate(Currency _to, Currency _from, decimal _value, DateTime _start)
 		{
-			CurrencyRate rate = null;
-			S.CreateRate(r => rate = r[0]);
-			rate.CurrencyTo = _to;
-			rate.CurrencyFrom = _from;
-			rate.RateValue = _value;
-			rate.StartDate = _start;
-			S.SaveRate(rate, Ok);
-			return rate;
+			return Program.NewRate(S, _to, _from, _value, _start);
 		}
 
 		private TransactionEntry NewEntry(ITag _account, ITag _category, decimal _sum, DateTime _date, ITag _counterparty = null)

@@ -500,16 +500,6 @@ namespace LanraNia.Tests
 			return s;
 		}
 
-		private static ITag NewTag(MainFileStorage s, ITag _parent, string _name, Currency _currency = null)
-		{
-			ITag tag = null;
-			s.CreateTag(r => tag = r[0]);
-			tag.Name = _name;
-			tag.Currency = _currency;
-			s.SaveTag(tag, _parent, (e, o) => Assert.Null(e));
-			return tag;
-		}
-
 		private static TransactionEntry Spend(MainFileStorage s, ITag _expense, decimal _sum, DateTime _date)
 		{
 			TransactionEntry te = null;
@@ -533,7 +523,7 @@ namespace LanraNia.Tests
 		{
 			MainFile m;
 			MainFileStorage s = New(out m);
-			ITag food = NewTag(s, m.FindRoot(TagCategory.Expense), "Food"), meat = NewTag(s, food, "Meat");
+			ITag food = Program.NewTag(s, m.FindRoot(TagCategory.Expense), "Food"), meat = Program.NewTag(s, food, "Meat");
 			ITag bank = Tag.CreateNew(), blank = Tag.CreateNew();
 			bank.Name = "Bank";
 			Assert.Equal("empty name", Result(r => s.SaveTag(blank, m.FindRoot(TagCategory.Expense), r)));
@@ -554,7 +544,7 @@ namespace LanraNia.Tests
 			MainFile m;
 			MainFileStorage s = New(out m);
 			Currency usd = m.Currencies[0], eur = m.Currencies[1], gbp = m.Currencies[2], yen = m.Currencies[3];
-			NewTag(s, m.FindRoot(TagCategory.Account), "Euros", eur);
+			Program.NewTag(s, m.FindRoot(TagCategory.Account), "Euros", eur);
 			m.TransactionEntries[0].TransactionCurrency = gbp;
 			CurrencyRate rate = CurrencyRate.CreateNew();
 			rate.CurrencyFrom = yen;
@@ -594,8 +584,8 @@ namespace LanraNia.Tests
 		{
 			MainFile m;
 			MainFileStorage s = New(out m);
-			ITag food = NewTag(s, m.FindRoot(TagCategory.Expense), "Food");
-			ITag euros = NewTag(s, m.FindRoot(TagCategory.Account), "Euros", m.Currencies[1]);
+			ITag food = Program.NewTag(s, m.FindRoot(TagCategory.Expense), "Food");
+			ITag euros = Program.NewTag(s, m.FindRoot(TagCategory.Account), "Euros", m.Currencies[1]);
 			Spend(s, food, -20, DateTime.Today);
 			TransactionEntry other = Spend(s, food, -7, DateTime.Today);
 			other.AccountTag = euros;
@@ -618,7 +608,7 @@ namespace LanraNia.Tests
 			MainFile m;
 			MainFileStorage s = New(out m);
 			m.TransactionEntries.Remove(m.TransactionEntries[0]);
-			ITag food = NewTag(s, m.FindRoot(TagCategory.Expense), "Food"), rent = NewTag(s, m.FindRoot(TagCategory.Expense), "Rent");
+			ITag food = Program.NewTag(s, m.FindRoot(TagCategory.Expense), "Food"), rent = Program.NewTag(s, m.FindRoot(TagCategory.Expense), "Rent");
 			DateTime month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
 			Spend(s, food, -10, month.AddMonths(-2).AddDays(5));
 			Spend(s, food, -20, month.AddMonths(-1).AddDays(1));

@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using CompactSerialization;
 using LanraNia.Expenses;
+using LanraNia.Expenses.Core;
 using LanraNia.Expenses.Storage;
 using Xunit;
 
@@ -33,6 +34,36 @@ namespace LanraNia.Tests
 			string dir = Path.Combine(Path.GetTempPath(), "lanranía-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
 			return dir;
+		}
+
+		public static void Ok(string _error, object _obj) { Assert.Null(_error); }
+
+		/// <summary>
+		/// A tag made and saved under _parent through the storage, as the tag screens do.
+		/// </summary>
+		public static ITag NewTag(MainFileStorage _storage, ITag _parent, string _name, Currency _currency = null)
+		{
+			ITag tag = null;
+			_storage.CreateTag(r => tag = r[0]);
+			tag.Name = _name;
+			tag.Currency = _currency;
+			_storage.SaveTag(tag, _parent, Ok);
+			return tag;
+		}
+
+		/// <summary>
+		/// A rate made and saved through the storage, as the rate screen does.
+		/// </summary>
+		public static CurrencyRate NewRate(MainFileStorage _storage, Currency _to, Currency _from, decimal _value, DateTime _start)
+		{
+			CurrencyRate rate = null;
+			_storage.CreateRate(r => rate = r[0]);
+			rate.CurrencyTo = _to;
+			rate.CurrencyFrom = _from;
+			rate.RateValue = _value;
+			rate.StartDate = _start;
+			_storage.SaveRate(rate, Ok);
+			return rate;
 		}
 
 		/// <summary>

@@ -22,16 +22,11 @@ namespace LanraNia.Tests
 		private static MainFileStorage S;
 		private static MainFile M { get { return MainFileStorage.m_mainFile; } }
 
-		private static void Ok(string _error, object _obj) { Assert.Null(_error); }
+		private static void Ok(string _error, object _obj) { Program.Ok(_error, _obj); }
 
 		private static ITag Tag(ITag _parent, string _name, Currency _currency = null)
 		{
-			ITag tag = null;
-			S.CreateTag(r => tag = r[0]);
-			tag.Name = _name;
-			tag.Currency = _currency;
-			S.SaveTag(tag, _parent, Ok);
-			return tag;
+			return Program.NewTag(S, _parent, _name, _currency);
 		}
 
 		private static ITagInternal Root(TagCategory _category) { return M.FindRoot(_category); }
@@ -419,14 +414,7 @@ namespace LanraNia.Tests
 
 		private static CurrencyRate Rate(Currency _to, Currency _from, decimal _value)
 		{
-			CurrencyRate rate = null;
-			S.CreateRate(r => rate = r[0]);
-			rate.CurrencyTo = _to;
-			rate.CurrencyFrom = _from;
-			rate.RateValue = _value;
-			rate.StartDate = new DateTime(2024, 1, 1);
-			S.SaveRate(rate, Ok);
-			return rate;
+			return Program.NewRate(S, _to, _from, _value, new DateTime(2024, 1, 1));
 		}
 
 		[Fact]
