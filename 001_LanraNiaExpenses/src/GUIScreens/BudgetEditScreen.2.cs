@@ -243,6 +243,13 @@ namespace LanraNia.Expenses.GUIScreens
             if (m_disposed)
                 return;
 
+            // On a storage error the screen stays open with the edits kept and shows the message.
+            if (_errorMessage != null && _errorMessage.Length > 0)
+            {
+                ShowError(GetLocalizedString(_errorMessage));
+                return;
+            }
+
             // The edited budget is removed from the context before leaving, so the next edit
             // screen does not reopen it.
             ClearContext();
