@@ -131,6 +131,12 @@ namespace LanraNia.Expenses.GUIScreens
 		{
 			// The save result may arrive after the screen was disposed.
 			if(m_disposed) return;
+			// A failed save keeps the budget and the screen so the edits are not lost.
+			if(_errorMessage != null && _errorMessage.Length > 0)
+			{
+				ShowError(GetLocalizedString(_errorMessage));
+				return;
+			}
 			ClearContext();
 			Navigate(BudgetListScreen.BUDGET_LIST_SCREEN_ID);
 		}
