@@ -252,6 +252,8 @@ namespace LanraNia.Expenses.GUIScreens {
         /// </summary>
         void tagListCtrl_OnSelectedClick(IControl _sender)
         {
+            if (m_state == State.Report)
+                return;
             CancelEdit();
         }
         class ToolbarActionDrill : IActionObjet
