@@ -30,8 +30,7 @@ namespace LanraNia.Expenses.GUIScreens
 
             m_categoryList = new System.Collections.ArrayList();
             // Slot 0 always holds the income/expense category. UpdateCategorySelection also writes
-            // slot 1 for a project tag, but this list starts with one element, so that write
-            // throws unless something adds a second entry first.
+            // slot 1 for a project tag, adding that slot when this list still has one element.
             m_categoryList.Add(m_transaction.IncomeExpenseTag);
         }
 
@@ -194,7 +193,10 @@ namespace LanraNia.Expenses.GUIScreens
 				switch(_selected.Category)
 				{
 					case TagCategory.Project:
-						m_categoryList[1] = _selected;
+						if (m_categoryList.Count > 1)
+							m_categoryList[1] = _selected;
+						else
+							m_categoryList.Add(_selected);
 						break;
 					case TagCategory.Income:
 					case TagCategory.Expense:
