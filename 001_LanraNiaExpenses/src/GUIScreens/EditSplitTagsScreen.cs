@@ -206,7 +206,10 @@ namespace LanraNia.Expenses.GUIScreens
             switch (_selected.Category)
             {
                 case TagCategory.Custom:
-                    m_categoryList[1] = _selected;
+                    if (m_categoryList.Count > 1)
+                        m_categoryList[1] = _selected;
+                    else
+                        m_categoryList.Add(_selected);
                     break;
                 case TagCategory.Income:
                 case TagCategory.Expense:
@@ -311,7 +314,7 @@ namespace LanraNia.Expenses.GUIScreens
             if (m_disposed)
                 return;
 
-            // Null means no error and does nothing; an empty string ends silently; any other text
+            // Null means no error and saves the split; an empty string ends silently; any other text
             // is a key localized before it is shown.
             if (_errorMessage != null)
             {
@@ -319,6 +322,12 @@ namespace LanraNia.Expenses.GUIScreens
                     return;
                 else
                     ShowError(GetLocalizedString(_errorMessage));
+            }
+            else
+            {
+                TransactionEntry trans = (TransactionEntry)Context[CONTEXT_KEY_TRANSACTION];
+                trans.SaveSplit(m_transaction);
+                Navigate("SplitList");
             }
         }
 
