@@ -67,12 +67,11 @@ namespace LanraNia.Expenses.GUIScreens
 		private void ApplyChanges()
 		{
 			m_transaction.IncomeExpenseTag = (ITag)m_categoryList[0];
-			if (m_accountTransfer)
+			if (m_categoryList[1] is AccountTransferDecorator)
 			{
-				// This cast throws unless both slots are decorators. That holds only while
-				// m_accountTransfer matches how slots 1 and 2 are wrapped. SetCounterpart restores
-				// this match asynchronously, so the flag and the slots can differ until its result
-				// arrives.
+				// The branch follows how slots 1 and 2 are wrapped rather than m_accountTransfer.
+				// SetCounterpart restores the match between them asynchronously, so the flag and
+				// the slots can differ until its result arrives.
 				m_transaction.CounterpartyTag = ((AccountTransferDecorator)m_categoryList[1]).Account;
 				m_transaction.AccountTag = ((AccountTransferDecorator)m_categoryList[2]).Account;
 			}
@@ -354,6 +353,8 @@ namespace LanraNia.Expenses.GUIScreens
 		{
             if (m_disposed)
                 return;
+			if (m_accountTransfer == (m_categoryList[1] is AccountTransferDecorator))
+				return;
 			// During a transfer, slot 1 is reset to the account root rather than keeping the old
 			// counterparty, and slot 2 is wrapped. Leaving a transfer resets slot 1 to the
 			// counterparty root and unwraps slot 2.
