@@ -28,8 +28,8 @@ namespace LanraNia.Expenses.GUIScreens
 		private ScrollList m_tagScrollList;
 		private ScrollList m_categoryScrollList;
 		/// <summary>
-		/// While true, slots 1 and 2 hold AccountTransferDecorator wrappers, and ApplyChanges casts
-		/// them on that assumption.
+		/// While true, slots 1 and 2 hold AccountTransferDecorator wrappers once the asynchronous
+		/// conversion has run; ApplyChanges checks the slots themselves.
 		/// </summary>
 		private bool m_accountTransfer = false;
 		public const string EDIT_TRANSACTION_TAGS_SCREEN_ID = "EditTransactionTags";
@@ -66,7 +66,7 @@ namespace LanraNia.Expenses.GUIScreens
 		{
 			this.m_transaction.IncomeExpenseTag = (ITag)this.m_categoryList[0];
 			
-			if (m_accountTransfer)
+			if (this.m_categoryList[1] is AccountTransferDecorator)
 			{
 				this.m_transaction.CounterpartyTag = ((AccountTransferDecorator)this.m_categoryList[1]).Account;
 				this.m_transaction.AccountTag = ((AccountTransferDecorator)this.m_categoryList[2]).Account;
@@ -377,6 +377,8 @@ namespace LanraNia.Expenses.GUIScreens
 		private void SetCounterpart(TagCollection _result)
 		{
 			if (m_disposed)
+				return;
+			if (m_accountTransfer == (m_categoryList[1] is AccountTransferDecorator))
 				return;
 			ITag counterPart = _result[0];
 			if (m_accountTransfer)
