@@ -213,10 +213,12 @@ namespace LanraNia.Expenses.GUIScreens
                 case State.Delete:
                 {
                     // The part is removed from the in-memory transaction only, with no store call
-                    // here. The list and balance are not rebound at this point.
+                    // here. The list and balance are rebound afterwards.
                     m_transaction.RemoveSplit(m_transactionListCtrl.
                         SelectedObject as TransactionEntry);
                     CancelEdit();
+                    BindTransactions(m_transaction.Split);
+                    BindBalance();
                     break;
                 }
             }
