@@ -109,9 +109,9 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 				return;
 
 			decimal cur = Result;
-			// A zero operand skips the operation entirely, which also keeps Divide from dividing
-			// by zero; the pending operation stays set.
-			if(cur == 0)
+			// A zero operand skips Divide only, which keeps it from dividing by zero; the pending
+			// operation stays set.
+			if(cur == 0 && m_operation == ArithmeticOperation.Divide)
 				return;
 
 			switch(m_operation)
