@@ -139,6 +139,7 @@ namespace LanraNia.Tests
 		[Theory]
 		[InlineData("12=+3=", "15")]
 		[InlineData("12=-30=", "-18")]
+		[InlineData("10=+0=", "10")]          // a zero operand is added like any other
 		[InlineData("2.5=*0.05=", "0.12")]    // 0.125 rounded to CurrencyDecimalDigits, to even
 		[InlineData("10=/3=", "3.33")]
 		[InlineData("2=+3=*4=", "20")]        // '=' shows 5 and reopens the popup for the next operator

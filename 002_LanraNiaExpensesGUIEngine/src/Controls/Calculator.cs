@@ -136,9 +136,9 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 
 				decimal val2 = this.Result ;
 
-				// Negative zero also compares equal to zero and stops here. This keeps Divide from
+				// A zero divisor, negative zero included, stops here. This keeps Divide from
 				// throwing, and the pending operation and previous sum stay in place.
-				if ( val2 == decimal.Zero ) {
+				if ( val2 == decimal.Zero && this.m_operation == ArithmeticOperation.Divide ) {
 
 					// no change - for sign
 					return ;
