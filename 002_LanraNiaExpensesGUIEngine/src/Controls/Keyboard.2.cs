@@ -31,6 +31,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 
 		public KeyButton[]  KeyButtons = new KeyButton[KEY_COUNT];
 		public bool CapsLock = false;
+		private bool keyAdded = false;
 
 		public Keyboard( 
 			string _id,
@@ -221,7 +222,9 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 		/// </summary>
 		private void keyButton_OnLeave(IControl _sender)
 		{
-			BackspaceButton_OnClick(null);
+			if(keyAdded)
+				BackspaceButton_OnClick(null);
+			keyAdded = false;
 		}
 
 		/// <summary>
@@ -230,7 +233,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 		/// </summary>
 		private void InsertKey(char _key)
 		{
-			if(TextButton.Label.Length >= MaxLength)
+			if(!keyAdded)
 				return;
 
 			if(TextButton.CursorPosition == 0)
@@ -250,6 +253,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 		/// </summary>
 		private void AddKey(char _key)
 		{
+			keyAdded = false;
 			if(TextButton.Label.Length >= MaxLength)
 				return;
 
@@ -263,6 +267,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 				TextButton.Label += _key;
 
 			TextButton.CursorPosition += 1;
+			keyAdded = true;
 		}
 
 		private void ShiftBtn_OnClick(IControl _sender)
