@@ -14,9 +14,9 @@ using Xunit;
 namespace LanraNia.Tests
 {
 	/// <summary>
-	/// The engine's Calculator, DatePicker, DayOfWeekPicker and ScrollList, built by the program's
-	/// ControlBuilder from configs made here (none wrapped in a DrawingControl, so client
-	/// rectangles are in form space) and driven by taps, as the screens drive them.
+	/// The engine's Calculator, Keyboard, DatePicker, DayOfWeekPicker and ScrollList, built by the
+	/// program's ControlBuilder from configs made here (none wrapped in a DrawingControl, so
+	/// client rectangles are in form space) and driven by taps, as the screens drive them.
 	/// </summary>
 	public class GUIEngineTests : IDisposable
 	{
@@ -198,6 +198,29 @@ namespace LanraNia.Tests
 			Press(c, "1.5=+1=");
 			Assert.Equal("2,5", c.SumButton.Label);
 			Assert.Equal(2.5m, c.Result);
+		}
+
+		// ---- Keyboard ----
+		[Fact]
+		public void AKeyOnFullTextAddsNothingToTakeBackAndTheKeyThatFillsItStillCycles()
+		{
+			List<ControlConfig> cfgs = new List<ControlConfig> {
+				Cfg("keyboard", 0, 0, 240, 200), Cfg("textbox", 0, 0, 180, 30), Cfg("backspace", 180, 0, 60, 30),
+				Cfg("shift", 0, 170, 60, 30), Cfg("ctrl", 60, 170, 60, 30), Cfg("left", 120, 170, 60, 30), Cfg("right", 180, 170, 60, 30) };
+			for (int i = 0; i < Keyboard.KEY_COUNT; i++) cfgs.Add(Cfg("k_" + i, i % 5 * 48, 30 + i / 5 * 35, 48, 35));
+			Keyboard kb = m_builder.CreateKeyboard(Layout(cfgs), Enumerable.Repeat("abc", 4 * Keyboard.KEY_COUNT).ToArray());
+			kb.TextButton.Label = "xy";
+			kb.MaxLength = 2;
+			kb.Init();
+			KeyButton key = kb.KeyButtons[0];
+			// The finger slides off the key, as DrawingControl reports it to the pressed control.
+			kb.OnMouseDown(At(key));
+			key.OnMouseLeave(At(key));
+			Assert.Equal("xy", kb.TextButton.Label);
+			kb.MaxLength = 3;
+			Tap(kb, key);
+			Tap(kb, key);
+			Assert.Equal("xyb", kb.TextButton.Label);
 		}
 
 		// ---- DatePicker ----

@@ -24,6 +24,8 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 
 		public bool CapsLock = false;
 
+		private bool lastKeyAdded = false;
+
 		public Keyboard(string _id, IGraphicsProvider _provider) : base(_id, _provider)
 		{
 		}
@@ -198,6 +200,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 		/// </summary>
 		private void keyButton_OnNewKey(IControl _sender)
 		{
+			lastKeyAdded = TextButton.Label.Length < MaxLength;
 			AddKey(((KeyButton) _sender).CurrentKey);
 		}
 
@@ -234,7 +237,10 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 		/// </summary>
 		private void keyButton_OnLeave(IControl _sender)
 		{
-			BackspaceButton_OnClick(null);
+			if (lastKeyAdded)
+			{
+				BackspaceButton_OnClick(null);
+			}
 		}
 
 		/// <summary>
@@ -242,7 +248,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 		/// </summary>
 		private void InsertKey(char _key)
 		{
-			if (TextButton.Label.Length >= MaxLength)
+			if (!lastKeyAdded)
 			{
 				return;
 			}
