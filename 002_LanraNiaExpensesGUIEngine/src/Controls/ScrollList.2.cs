@@ -466,7 +466,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 				// position indicator
 				e.Graphics.FillRectangle(m_provider.GetDefaultBrush(), 
 					this.ClientRectangle.Right-this.m_posIndicatorWidth,
-					(int)(m_position*m_positionFactor),
+					this.ClientRectangle.Top + (int)(m_position*m_positionFactor),
 					this.m_posIndicatorWidth,
 					this.m_posInidcatorHeight);
 			}
