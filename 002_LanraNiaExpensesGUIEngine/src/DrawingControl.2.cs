@@ -99,7 +99,7 @@ namespace LanraNia.Expenses.GUIEngine
 			base.BackColor = m_provider.BackgroundColor;
 			base.Bounds = _bounds;
 
-			if(m_bufferMode == DoubleBufferingMode.Automatic)
+			if(m_bufferMode == DoubleBufferingMode.Private)
 			{
 				m_buffer = new Bitmap(base.Width, base.Height);
 				m_graphics = Graphics.FromImage(m_buffer);
@@ -132,7 +132,7 @@ namespace LanraNia.Expenses.GUIEngine
 
 		protected override void Dispose( bool disposing )
 		{
-			if(m_bufferMode == DoubleBufferingMode.Automatic)
+			if(m_bufferMode == DoubleBufferingMode.Private)
 			{
 				this.m_graphics.Dispose();
 				this.m_buffer.Dispose();
