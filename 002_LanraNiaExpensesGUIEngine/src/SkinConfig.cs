@@ -156,7 +156,7 @@ namespace LanraNia.Expenses.GUIEngine
                     case ("red"):
                         return Color.Red;
                     case ("green"):
-                        return Color.Green;
+                        return Color.Lime;
                     case ("blue"):
                         return Color.Blue;
                     case ("yellow"):
