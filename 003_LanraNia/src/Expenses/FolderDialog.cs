@@ -121,7 +121,14 @@ namespace Expenses {
             // Check node: first node is placeholder? Then populate
             if (nodes.Count==1&&nodes[0].Text.Equals(PLACEHOLDER)) {
                 nodes.Remove(nodes[0]);
-                this.PopulateSubTree(e.Node);
+                try {
+                    this.PopulateSubTree(e.Node);
+                } catch (Exception) {
+                    // Directory could not be read: keep the node collapsed and loadable later
+                    nodes.Add(PLACEHOLDER);
+                    Cursor.Current=Cursors.Default;
+                    e.Cancel=true;
+                }
             }
         }
 
