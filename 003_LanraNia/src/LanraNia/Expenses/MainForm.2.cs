@@ -238,7 +238,7 @@ namespace LanraNia.Expenses
 		{
 			// Index 0 is skipped because it always holds the message box, which is the first
 			// control this form adds. Only the screen controls after it are disposed.
-			for(int i=1; i<this.Controls.Count; ++i)
+			for(int i=this.Controls.Count-1; i>=1; --i)
 				this.Controls[i].Dispose();
 
 			this.Controls.Clear();
