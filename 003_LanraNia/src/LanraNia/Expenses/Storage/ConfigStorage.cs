@@ -132,23 +132,27 @@ namespace LanraNia.Expenses.Storage {
         /// </summary>
         private void ProcessScreenControls() {
             foreach (ScreenConfig sc in m_screenConfigs.Values) {
-                // Count is reread on every pass, so entries appended by a merge are scanned too,
-                // and their own "_" references get resolved.
-                for (int i = 0; i < sc.ConfigEntries.Count; i++) {
-                    //go thru the list of controls
-                    ControlConfig cc = (ControlConfig) sc.ConfigEntries[i];
+                this.ProcessScreen(sc);
+            }
+        }
 
-                    //look for the first digit in the controlid
-                    if (cc.ControlID.StartsWith("_")) {
-                        //find the screenconfig for this
-                        //merge the screenconfigs together
-                        sc.ConfigEntries.AddRange(
-                            ((ScreenConfig) m_screenConfigs[cc.ControlID]).ConfigEntries);
-                        // The merge lookup uses the id with its underscore, so the prefix is
-                        // dropped only afterwards. An id with no matching screen throws before
-                        // this line.
-                        cc.ControlID = cc.ControlID.Substring(1);
-                    }
+        private void ProcessScreen(ScreenConfig sc) {
+            // Count is reread on every pass, so entries appended by a merge are scanned too.
+            for (int i = 0; i < sc.ConfigEntries.Count; i++) {
+                //go thru the list of controls
+                ControlConfig cc = (ControlConfig) sc.ConfigEntries[i];
+
+                //look for the first digit in the controlid
+                if (cc.ControlID.StartsWith("_")) {
+                    //find the screenconfig for this
+                    ScreenConfig merged = (ScreenConfig) m_screenConfigs[cc.ControlID];
+                    // The merge lookup uses the id with its underscore, so the prefix is
+                    // dropped only afterwards. An id with no matching screen throws when
+                    // the merged screen is resolved.
+                    cc.ControlID = cc.ControlID.Substring(1);
+                    //resolve the merged screen first, then merge the screenconfigs together
+                    this.ProcessScreen(merged);
+                    sc.ConfigEntries.AddRange(merged.ConfigEntries);
                 }
             }
         }
