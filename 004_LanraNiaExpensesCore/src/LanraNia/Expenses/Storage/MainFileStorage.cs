@@ -779,7 +779,7 @@ namespace LanraNia.Expenses.Storage {
 			TagCollection accounts = GetAllTagsInternal(TagCategory.Account);
 			for (int i = 0; i < accounts.Count; ++i) {
 				ITag current = accounts[i];
-				if (current.Currency.Equals(_currency)) {
+				if (_currency.Equals(current.Currency)) {
 					_callback("used in account", _currency);
 					return;
 				}
