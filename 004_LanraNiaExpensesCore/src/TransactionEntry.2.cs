@@ -365,7 +365,7 @@ namespace LanraNia.Expenses.Core
 			// further occurrences.
 			entry.GenerateID();
 			entry.CopyFrom(this);
-			entry.m_Date = new TransactionDate(_occurenceDate);
+			entry.Date = new TransactionDate(_occurenceDate);
 			entry.m_schedule = null;
 			return entry;
 		}
@@ -383,10 +383,17 @@ namespace LanraNia.Expenses.Core
 				this.m_schedule = _mold.m_schedule.Clone();
 			else
 				this.m_schedule = null;
-			// ArrayList.Clone is shallow, so the split entries themselves stay shared with the
-			// mold.
+			// Each split entry is cloned, so the copy owns its own splits.
 			if (_mold.m_split != null)
-				this.m_split = _mold.m_split.Clone();
+			{
+				this.m_split = TransactionEntryCollection.CreateNew();
+				for (int i = 0; i < _mold.m_split.Count; i++)
+				{
+					TransactionEntry split = _mold.m_split[i].Clone();
+					split.m_parent = this;
+					this.m_split.Add(split);
+				}
+			}
 			else
 				this.m_split = null;
 			this.IsNew = true;
@@ -482,7 +489,7 @@ namespace LanraNia.Expenses.Core
 			if (m_split == null)
 				return sum;
 			for (int i = 0; i < m_split.Count; i++)
-				sum.Sum += m_split[i].Sum;
+				sum.Sum += m_split[i].SumAccountCurrency;
 			return sum;
 		}
 
