@@ -384,7 +384,7 @@ namespace LanraNia.Expenses.Core
 			TransactionEntry instance = CreateNew();
 			instance.GenerateID();
 			instance.CopyFrom(this);
-			instance.m_Date = new TransactionDate(_occurenceDate);
+			instance.Date = new TransactionDate(_occurenceDate);
             instance.m_schedule = null;
 
 			return instance;
