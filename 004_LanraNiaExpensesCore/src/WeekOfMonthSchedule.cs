@@ -164,7 +164,7 @@ namespace LanraNia.Expenses.Core
 		/// <returns>hashcode</returns>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			return ((int)m_dayNr << 8) ^ m_weekNr;
 		}
 		#endregion
 		#endregion
