@@ -95,7 +95,7 @@ namespace LanraNia.Expenses.Core
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			return typeof(WeeklyWindow).GetHashCode ();
 		}
 		#endregion
 
