@@ -106,6 +106,10 @@ namespace LanraNia.Expenses.GUIScreens {
                     return;
                 }
                 ShowError( GetLocalizedString( _errorMessage ) );
+            } else {
+                TransactionEntry tr		= (TransactionEntry)this.Context[CONTEXT_KEY_TRANSACTION];
+                tr.SaveSplit( this.m_transaction );
+                Navigate( "SplitList" );
             }
         }
 
