@@ -499,11 +499,11 @@ namespace LanraNia.Expenses.GUIEngine.Controls
             //Show current position on the screen.
             if (List != null && ShowPosition)
             {
-                // The marker top is position times factor. For example, position 50 with factor
-                // 0.8 puts the top at 40 px, against the right edge.
+                // The marker top is position times factor below the list's top. For example,
+                // position 50 with factor 0.8 puts the top 40 px down, against the right edge.
                 e.Graphics.FillRectangle(m_provider.GetDefaultBrush(),
                                              ClientRectangle.Right - m_posIndicatorWidth - 1,
-                                             (int)(m_position * m_positionFactor),
+                                             ClientRectangle.Top + (int)(m_position * m_positionFactor),
                                              m_posIndicatorWidth,
                                              m_posInidcatorHeight);
             }
