@@ -463,6 +463,9 @@ namespace LanraNia.Tests
 				DateTime month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
 				Assert.Equal(new[] { month, month.AddMonths(1) }, periods.Select(b => b.StartDate));
 				Assert.Equal(new[] { -12m, 0m }, periods.Select(b => b.ActualBalance.Sum));
+				// A period tapped twice leaves the report as it is, and "back" still leaves it.
+				p.TapRow("filter_list", "");
+				p.TapRow("filter_list", "");
 				p.Tap("Add new");
 				Assert.Equal(new[] { "Food..." }, Names(p, "filter_list"));
 			}

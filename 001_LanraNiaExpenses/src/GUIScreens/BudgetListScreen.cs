@@ -284,6 +284,7 @@ namespace LanraNia.Expenses.GUIScreens
 		/// </summary>
 		private void tagListCtrl_OnSelectedClick(IControl _sender)
 		{
+			if(m_state == State.Report) return;
 			CancelEdit();
 		}
 		#endregion
