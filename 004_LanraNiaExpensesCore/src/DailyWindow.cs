@@ -95,7 +95,7 @@ namespace LanraNia.Expenses.Core
 		/// <returns>the hash code</returns>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			return typeof(DailyWindow).GetHashCode ();
 		}
 		#endregion
 

@@ -133,7 +133,7 @@ namespace LanraNia.Expenses.Core
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			return m_dayNr;
 		}
 		#endregion
 		#endregion

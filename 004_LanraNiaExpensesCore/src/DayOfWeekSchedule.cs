@@ -205,7 +205,7 @@ namespace LanraNia.Expenses.Core
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (m_dayNr.Length << 8) ^ m_N;
         }
         #endregion
         #endregion

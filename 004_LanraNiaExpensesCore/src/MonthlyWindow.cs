@@ -111,7 +111,7 @@ namespace LanraNia.Expenses.Core
 		/// <returns>Hash code of this object</returns>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			return m_startDay;
 		}
 		#endregion
 

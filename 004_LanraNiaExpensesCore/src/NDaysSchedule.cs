@@ -112,7 +112,7 @@ namespace LanraNia.Expenses.Core
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			return m_N;
 		}
 		#endregion
 		#endregion
