@@ -9,8 +9,9 @@ using Xunit;
 namespace LanraNia.Tests
 {
 	/// <summary>
-	/// Jobs 18 to 27 (lists, currencies, rates, filters, budgets) run from AccountView through the
-	/// real program, each checked after Quit and a new start; then the storage rules they rest on.
+	/// The jobs of the lists, currencies, rates, filters and budgets, run from AccountView through
+	/// the real program, each checked after Quit and a new start; then the storage rules they rest
+	/// on.
 	/// </summary>
 	public class ListJobTests
 	{
@@ -104,7 +105,7 @@ namespace LanraNia.Tests
 		#region jobs
 
 		[Fact]
-		public void Job18_TagsAreAddedNestedEditedMovedAndDeleted()
+		public void TagsAreAddedNestedEditedMovedAndDeleted()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
@@ -146,7 +147,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job19_AnAccountIsAddedInItsCurrencyEditedDeletedAndMadeTheDefault()
+		public void AnAccountIsAddedInItsCurrencyEditedDeletedAndMadeTheDefault()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
@@ -179,7 +180,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job20_ACurrencyIsAddedEditedMadeHomeAndDeleted()
+		public void ACurrencyIsAddedEditedMadeHomeAndDeleted()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
@@ -225,7 +226,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job21_ARateIsValidatedAddedEditedAndDeleted()
+		public void ARateIsValidatedAddedEditedAndDeleted()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
@@ -252,7 +253,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job22_AFilterIsSavedWithEveryRowEditedAndDeleted()
+		public void AFilterIsSavedWithEveryRowEditedAndDeleted()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
@@ -320,7 +321,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job23_ASavedFilterIsAppliedToTheRegisterAndCleared()
+		public void ASavedFilterIsAppliedToTheRegisterAndCleared()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
@@ -354,7 +355,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job24_TheBudgetOverviewShowsEachBudgetsActuals()
+		public void TheBudgetOverviewShowsEachBudgetsActuals()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
@@ -373,7 +374,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job25_ABudgetIsSavedWithEveryRowEditedAndDeleted()
+		public void ABudgetIsSavedWithEveryRowEditedAndDeleted()
 		{
 			string folder = Program.NewFolder();
 			DateTime start, end;
@@ -446,7 +447,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job26_ABudgetsReportListsItsPeriods()
+		public void ABudgetsReportListsItsPeriods()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
@@ -472,7 +473,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job27_ABudgetDrillsIntoTheRegister()
+		public void ABudgetDrillsIntoTheRegister()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))

@@ -12,8 +12,8 @@ using Xunit;
 namespace LanraNia.Tests
 {
 	/// <summary>
-	/// Reports, the main menu's options, quit, empty exit and About, run from the start screen
-	/// (jobs 28 to 36); then the rules they rest on.
+	/// Reports, the main menu's options, quit, empty exit and About, run from the start screen;
+	/// then the rules they rest on.
 	/// </summary>
 	public class ReportOptionJobTests
 	{
@@ -150,7 +150,7 @@ namespace LanraNia.Tests
 		#region jobs
 
 		[Fact]
-		public void Job28_ReportsByCategoryOverAPeriodWithPrevAndNextThenByPayeeWithAFilter()
+		public void ReportsByCategoryOverAPeriodWithPrevAndNextThenByPayeeWithAFilter()
 		{
 			string folder = Data(() =>
 			{
@@ -189,7 +189,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job29_APayeeBarDrillsDownToItsExpensesAndLevelUpComesBack()
+		public void APayeeBarDrillsDownToItsExpensesAndLevelUpComesBack()
 		{
 			string folder = Data(() =>
 			{
@@ -218,7 +218,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job30_WithTheWindowsLayoutTheEditScreensUseTheTextBoxAndItStays()
+		public void WithTheWindowsLayoutTheEditScreensUseTheTextBoxAndItStays()
 		{
 			string folder = Data(() => { });
 			using (Driver p = new Driver(folder))
@@ -249,7 +249,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job31_ExportWritesTheTransactionsToTheFileChosenInTheSaveDialog()
+		public void ExportWritesTheTransactionsToTheFileChosenInTheSaveDialog()
 		{
 			string folder = Data(() => Entry(Tag(Root(TagCategory.Expense), "Food"), -10, new DateTime(2024, 5, 6, 7, 8, 0), Tag(Root(TagCategory.Counterparty), "Shop")));
 			string csv = Path.Combine(folder, "out.csv");
@@ -273,7 +273,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job32_PurgeReplacesTheFilteredTransactionsByOneOpeningEntry()
+		public void PurgeReplacesTheFilteredTransactionsByOneOpeningEntry()
 		{
 			string folder = Data(() =>
 			{
@@ -312,7 +312,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job33_TheStoragePathMovesTheDataToTheChosenFolderForTheNextStart()
+		public void TheStoragePathMovesTheDataToTheChosenFolderForTheNextStart()
 		{
 			string folder = Data(() => Entry(Tag(Root(TagCategory.Income), "Salary"), 100, Now.AddDays(-1)));
 			string target = Data(() => { });
@@ -331,7 +331,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job34_QuitSavesIntoMain2AndMain1InTurnAndEachStartReadsTheLast()
+		public void QuitSavesIntoMain2AndMain1InTurnAndEachStartReadsTheLast()
 		{
 			GeneralConfig windows = new GeneralConfig();
 			windows.KeyboardLayout = KeyboardMode.Windows;
@@ -362,7 +362,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job35_AYesToTheFoundFilesLeavesWithoutSavingAndTheNextStartUsesThem()
+		public void AYesToTheFoundFilesLeavesWithoutSavingAndTheNextStartUsesThem()
 		{
 			string folder = Data(() => { });
 			string target = Data(() => Entry(Tag(Root(TagCategory.Income), "Salary"), 100, Now.AddDays(-1)));
@@ -382,7 +382,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job36_AboutsWebsiteButtonHandsTheURLToTheBrowser()
+		public void AboutsWebsiteButtonHandsTheURLToTheBrowser()
 		{
 			using (Driver p = new Driver())
 			{

@@ -10,7 +10,7 @@ using Xunit;
 namespace LanraNia.Tests
 {
 	/// <summary>
-	/// Jobs 1 to 16 (accounts and transactions), each run from AccountView with taps on the real
+	/// The account and transaction jobs, each run from AccountView with taps on the real
 	/// screens, and checked after Quit and a new start where the job stores something; then the
 	/// storage rules they rest on (rates and the schedules' dates are in CoreTests).
 	/// </summary>
@@ -62,7 +62,7 @@ namespace LanraNia.Tests
 		#region the jobs
 
 		[Fact]
-		public void Job01_TheStartBooksTheMissedInstancesOfASchedule()
+		public void TheStartBooksTheMissedInstancesOfASchedule()
 		{
 			string folder = Program.NewFolder();
 			new Driver(folder).Dispose();
@@ -92,7 +92,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job02_TheSummaryShowsBalancesUpToTodayAndTheirTotal()
+		public void TheSummaryShowsBalancesUpToTodayAndTheirTotal()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
@@ -110,7 +110,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job03_TappingAnAccountListsItsTransactions()
+		public void TappingAnAccountListsItsTransactions()
 		{
 			using (Driver p = new Driver())
 			{
@@ -130,7 +130,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job04_TheRegisterShowsAllWithTheTotalAndClearsAFilter()
+		public void TheRegisterShowsAllWithTheTotalAndClearsAFilter()
 		{
 			using (Driver p = new Driver())
 			{
@@ -152,7 +152,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job05_ANewTransactionIsSavedFromItsSumAndForm()
+		public void ANewTransactionIsSavedFromItsSumAndForm()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
@@ -173,7 +173,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job06_AnEditedTransactionKeepsItsNewSum()
+		public void AnEditedTransactionKeepsItsNewSum()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
@@ -190,7 +190,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job07_ATransactionIsDeletedOnlyOnYes()
+		public void ATransactionIsDeletedOnlyOnYes()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
@@ -214,7 +214,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job08_TheAmountIsWorkedOutOnTheCalculatorInTheChosenCurrency()
+		public void TheAmountIsWorkedOutOnTheCalculatorInTheChosenCurrency()
 		{
 			using (Driver p = new Driver())
 			{
@@ -230,7 +230,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job09_AForeignSumIsConvertedWithARateMadeOnTheSpot()
+		public void AForeignSumIsConvertedWithARateMadeOnTheSpot()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
@@ -256,7 +256,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job10_TheDatePickerSetsTheDate()
+		public void TheDatePickerSetsTheDate()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
@@ -273,7 +273,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job11_AScheduleIsBookedOnSave()
+		public void AScheduleIsBookedOnSave()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
@@ -297,7 +297,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job12_CategoryPayeeAndAccountArePickedOrMadeInThePicker()
+		public void CategoryPayeeAndAccountArePickedOrMadeInThePicker()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
@@ -320,7 +320,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job13_ATransferMovesMoneyFromOneAccountToTheOther()
+		public void ATransferMovesMoneyFromOneAccountToTheOther()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
@@ -344,7 +344,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job14_CustomTagsAreTickedAndKept()
+		public void CustomTagsAreTickedAndKept()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
@@ -365,7 +365,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job15_NotesAreTypedOnTheBuiltInKeyboard()
+		public void NotesAreTypedOnTheBuiltInKeyboard()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
@@ -384,7 +384,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Job16_ASplitIsMadeInSplitListAndSavedWithTheTransaction()
+		public void ASplitIsMadeInSplitListAndSavedWithTheTransaction()
 		{
 			string folder = Program.NewFolder();
 			using (Driver p = new Driver(folder))
