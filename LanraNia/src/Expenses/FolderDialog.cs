@@ -55,8 +55,8 @@ namespace Expenses {
 
             this.treeView.AfterSelect+=new TreeViewEventHandler(treeView_AfterSelect);
             // Registered for BeforeExpand, so children are loaded before the node opens.
-            this.treeView.BeforeExpand+=new TreeViewCancelEventHandler(treeView_AfterExpand);
-            this.Activated+=new	EventHandler(ExtDirectoryDialog_Activated);
+            this.treeView.BeforeExpand+=new TreeViewCancelEventHandler(treeView_BeforeExpand);
+            this.Activated+=new	EventHandler(FolderDialog_Activated);
         }
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace Expenses {
         /// </remarks>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void treeView_AfterExpand(Object sender,TreeViewCancelEventArgs e) {
+        private void treeView_BeforeExpand(Object sender,TreeViewCancelEventArgs e) {
             TreeNodeCollection nodes=e.Node.Nodes;
             // Check node: first node is placeholder? Then populate
             if (nodes.Count==1&&nodes[0].Text.Equals(PLACEHOLDER)) {
@@ -141,7 +141,7 @@ namespace Expenses {
             this.textBox.Text=this.GetFullPath(e.Node);
         }
 
-        private void ExtDirectoryDialog_Activated(object sender,EventArgs e) {
+        private void FolderDialog_Activated(object sender,EventArgs e) {
             // Runs on every activation, so the text box is reset to DirectoryName each time. It is
             // read-only unless new directories are allowed.
             this.textBox.ReadOnly=!this.AllowNewDirectories;
