@@ -165,7 +165,7 @@ namespace LanraNia.Tests
 		public void Quit()
 		{
 			object model = Field(Form, "m_model");
-			System.Threading.Thread worker = (System.Threading.Thread)Field(model, "m_main");
+			System.Threading.Thread worker = (System.Threading.Thread)Field(model, "m_worker");
 			Form.Quit();
 			// The worker may still be handing a result back through Invoke, so the form's thread
 			// keeps running until the worker has saved and ended.

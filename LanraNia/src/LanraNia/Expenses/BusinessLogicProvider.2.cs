@@ -36,8 +36,8 @@ namespace LanraNia.Expenses
 		/// </summary>
 		public void Start()
 		{
-			m_main	= new Thread(new ThreadStart(ProcessWorkingItem));
-			m_main.Start();
+			m_worker	= new Thread(new ThreadStart(ProcessWorkingItem));
+			m_worker.Start();
 			EnqueueWorkingItem(new WorkingItemLoad(m_mainStorage, m_configStorage));
 		}
 
@@ -1248,7 +1248,7 @@ namespace LanraNia.Expenses
 		/// The single worker thread. It is not a background thread, so the process keeps running
 		/// until the stop marker ends its loop.
 		/// </summary>
-		private Thread m_main		= null;
+		private Thread m_worker		= null;
 		/// <summary>
 		/// Auto-reset, so one wait consumes one Set. The loop checks the queue again each time, so
 		/// more than one queued item per signal is still drained.

@@ -22,7 +22,7 @@ namespace LanraNia.Expenses
 		/// </summary>
 		private MainFileStorage m_mainStorage;
 		
-		private Thread m_main;
+		private Thread m_worker;
 		
 		/// <summary>
 		/// Guards m_queue only; jobs never run while it is held.
@@ -52,8 +52,8 @@ namespace LanraNia.Expenses
 		/// </summary>
 		public void Start()
 		{
-			m_main = new Thread(new ThreadStart(ProcessWorkingItem));
-			m_main.Start();
+			m_worker = new Thread(new ThreadStart(ProcessWorkingItem));
+			m_worker.Start();
 			
 			EnqueueWorkingItem(new WorkingItemLoad(m_mainStorage, m_configStorage));
 		}
@@ -268,10 +268,10 @@ namespace LanraNia.Expenses
 			EnqueueWorkingItem(new BudgetReportWorkingItem(m_mainStorage, _entry, new GetListResult(wrapper.GetListResult)));
 		}
 
-		public void CalculateReport(Report _filter, GetReportResult _callback)
+		public void CalculateReport(Report _report, GetReportResult _callback)
 		{
 			GetReportCallback wrapper = new GetReportCallback(_callback, m_form);
-			EnqueueWorkingItem(new GetReportWorkingItem(m_mainStorage, _filter, new GetReportResult(wrapper.GetReportResult)));
+			EnqueueWorkingItem(new GetReportWorkingItem(m_mainStorage, _report, new GetReportResult(wrapper.GetReportResult)));
 		}
 
 		#endregion
