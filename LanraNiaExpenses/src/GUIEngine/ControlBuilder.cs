@@ -336,25 +336,25 @@ namespace LanraNia.Expenses.GUIEngine
         // create budgets list
         public BudgetControl CreateBudgetControl(ControlConfig _config)
         {
-            BudgetControl trn = new BudgetControl(_config.ControlID, m_provider);
-            trn.SetConfig(_config);
+            BudgetControl ctrl = new BudgetControl(_config.ControlID, m_provider);
+            ctrl.SetConfig(_config);
 
             if (_config.IsDrawing)
-                WrapDrawing(trn, _config);
+                WrapDrawing(ctrl, _config);
 
-            return trn;
+            return ctrl;
         }
 
         // create currency list
         public CurrencyControl CreateCurrencyControl(ControlConfig _config)
         {
-            CurrencyControl trn = new CurrencyControl(_config.ControlID, m_provider);
-            trn.SetConfig(_config);
+            CurrencyControl ctrl = new CurrencyControl(_config.ControlID, m_provider);
+            ctrl.SetConfig(_config);
 
             if (_config.IsDrawing)
-                WrapDrawing(trn, _config);
+                WrapDrawing(ctrl, _config);
 
-            return trn;
+            return ctrl;
         }
 
         // create currency rates control

@@ -237,8 +237,8 @@ namespace LanraNia.Expenses.GUIScreens
 		/// </summary>
 		private void tagListCtrl_OnSelectionChanged(IControl _sender)
 		{
-			Budget filter = m_tagListCtrl.SelectedObject as Budget;
-			if(filter == null) return;
+			Budget budget = m_tagListCtrl.SelectedObject as Budget;
+			if(budget == null) return;
 
 			// Changing the selection while a delete is pending cancels the delete. In Report the
 			// rows are not budgets to act on, so the state stays unchanged.
@@ -298,10 +298,10 @@ namespace LanraNia.Expenses.GUIScreens
 				// The toolbar actions reach the screen through ActiveScreen, so they only work
 				// while this screen is active.
 				BudgetListScreen scr = (BudgetListScreen) BaseScreen.ActiveScreen;
-				Budget filter = scr.m_tagListCtrl.SelectedObject as Budget;
-				if(filter != null)
+				Budget budget = scr.m_tagListCtrl.SelectedObject as Budget;
+				if(budget != null)
 				{
-					BaseScreen.ActiveScreen.Context["filter"] = filter;
+					BaseScreen.ActiveScreen.Context["filter"] = budget;
 					BaseScreen.ActiveScreen.Navigate("GeneralView");
 				}
 			}
@@ -319,11 +319,11 @@ namespace LanraNia.Expenses.GUIScreens
 			public void DoAction()
 			{
 				BudgetListScreen scr = (BudgetListScreen) BaseScreen.ActiveScreen;
-				Budget filter = scr.m_tagListCtrl.SelectedObject as Budget;
-				if(filter != null)
+				Budget budget = scr.m_tagListCtrl.SelectedObject as Budget;
+				if(budget != null)
 				{
 					// The edit screen receives a clone rather than the listed instance.
-					BaseScreen.ActiveScreen.Context["filter_edit"] = filter.Clone();
+					BaseScreen.ActiveScreen.Context["filter_edit"] = budget.Clone();
 					BaseScreen.ActiveScreen.Navigate("BudgetEdit");
 				}
 			}

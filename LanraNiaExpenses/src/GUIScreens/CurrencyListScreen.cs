@@ -72,10 +72,10 @@ namespace LanraNia.Expenses.GUIScreens
 
             // Context holds the currency last edited, set as home or returned by a removal, so the
             // rebuilt list opens at that entry. Without one, it opens at the first entry.
-            Currency home = Context[CONTEXT_KEY_CURRENCY] as Currency;
-			if(null != home)
+            Currency current = Context[CONTEXT_KEY_CURRENCY] as Currency;
+			if(null != current)
 			{
-				m_currencyListCtrl.Init(m_currencyListCtrl.List.IndexOf(home));
+				m_currencyListCtrl.Init(m_currencyListCtrl.List.IndexOf(current));
 			}
 			else
 			{

@@ -10,7 +10,7 @@ namespace LanraNia.Expenses.GUIScreens {
 
         #region Constants
         /// <summary>
-        /// Adjusts the converted amount of a transaction. Funds edits the account-currency sum;
+        /// Adjusts the converted amount of a transaction. Account edits the account-currency sum;
         /// Counterparty edits the transaction sum. For any other tag, Bind and ApplyChanges leave
         /// the values untouched.
         /// </summary>

@@ -124,7 +124,7 @@ namespace LanraNia.Expenses.GUIScreens
 			}
 		}
 
-		private void RefreshList(string _errorMessage, object _tag) {
+		private void RefreshList(string _errorMessage, object _filter) {
 			
 			// The storage callback can arrive after the screen has been disposed, so nothing is
 			// touched then.
@@ -211,8 +211,8 @@ namespace LanraNia.Expenses.GUIScreens
 		/// as a change.
 		/// </summary>
 		private void tagListCtrl_OnSelectionChanged(IControl _sender) {
-			TransactionListFilter transaction = m_tagListCtrl.SelectedObject as TransactionListFilter;
-			if (transaction == null) {
+			TransactionListFilter selectedFilter = m_tagListCtrl.SelectedObject as TransactionListFilter;
+			if (selectedFilter == null) {
 				return;
 			}
 			switch (m_state) {
@@ -282,11 +282,11 @@ namespace LanraNia.Expenses.GUIScreens
 
 			public void DoAction() {
 				FilterListScreen scr = (FilterListScreen)BaseScreen.ActiveScreen;
-				TransactionListFilter tran = scr.m_tagListCtrl.SelectedObject as TransactionListFilter;
-				if (tran != null) {
+				TransactionListFilter selectedFilter = scr.m_tagListCtrl.SelectedObject as TransactionListFilter;
+				if (selectedFilter != null) {
 					// A clone is edited so the listed filter stays unchanged unless the edit is
 					// saved.
-					BaseScreen.ActiveScreen.Context["filter_edit"] = tran.Clone(); 
+					BaseScreen.ActiveScreen.Context["filter_edit"] = selectedFilter.Clone(); 
 					string navID = BaseScreen.ActiveScreen.Context["navtarget"] as string;
 					if (navID != null) {
 						BaseScreen.ActiveScreen.PutNavTarget(navID);

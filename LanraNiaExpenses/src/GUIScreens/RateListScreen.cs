@@ -70,10 +70,10 @@ namespace LanraNia.Expenses.GUIScreens
 			
 				// Context holds the rate last edited or returned by a removal, so the list reopens
 				// there. Otherwise it opens at the first entry.
-				CurrencyRate home = Context[CONTEXT_KEY_RATE] as CurrencyRate;
-			if(null != home)
+				CurrencyRate currentRate = Context[CONTEXT_KEY_RATE] as CurrencyRate;
+			if(null != currentRate)
 			{
-				m_rateListCtrl.Init(m_rateListCtrl.List.IndexOf(home));
+				m_rateListCtrl.Init(m_rateListCtrl.List.IndexOf(currentRate));
 			}
 			else
 			{
@@ -103,8 +103,8 @@ namespace LanraNia.Expenses.GUIScreens
 			
 			ScrollList rate_list = _builder.CreateScrollList(_config.GetControlConfig("list"));
 			rate_list.CreateControls(_config.GetControlConfig("entry"), new ScrollList.CreateControl(this.CreateListItem));
-			rate_list.OnSelectionChanged += new OnControlEvent(currencyListCtrl_OnSelectionChanged);
-			rate_list.OnSelectedClick += new OnControlEvent(currencyListCtrl_OnSelectedClick);
+			rate_list.OnSelectionChanged += new OnControlEvent(rateListCtrl_OnSelectionChanged);
+			rate_list.OnSelectedClick += new OnControlEvent(rateListCtrl_OnSelectedClick);
 			ChildControls.Add(rate_list);
 			m_rateListCtrl = rate_list;
 
@@ -211,7 +211,7 @@ namespace LanraNia.Expenses.GUIScreens
 		/// Result of RemoveRate. A null or empty message means success, and the returned object
 		/// becomes the list position after the reload.
 		/// </summary>
-		void RefreshList(string _errorMessage, object _currency)
+		void RefreshList(string _errorMessage, object _rate)
 		{
 			if(m_disposed)return;
 
@@ -222,7 +222,7 @@ namespace LanraNia.Expenses.GUIScreens
 			else
 			{
 				CancelEdit();
-				Context[CONTEXT_KEY_RATE] = _currency;
+				Context[CONTEXT_KEY_RATE] = _rate;
 				GetRateList();
 			}
 		}
@@ -258,7 +258,7 @@ namespace LanraNia.Expenses.GUIScreens
 		/// same slots as on the currency list. A selection change during a delete confirmation
 		/// cancels it.
 		/// </summary>
-		void currencyListCtrl_OnSelectionChanged(IControl _sender)
+		void rateListCtrl_OnSelectionChanged(IControl _sender)
 		{
 			CurrencyRate rate = m_rateListCtrl.SelectedObject as CurrencyRate;
 			if(null == rate)return;
@@ -305,7 +305,7 @@ namespace LanraNia.Expenses.GUIScreens
 		}
 		#endregion
 
-		void currencyListCtrl_OnSelectedClick(IControl _sender)
+		void rateListCtrl_OnSelectedClick(IControl _sender)
 		{
 			CancelEdit();
 		}

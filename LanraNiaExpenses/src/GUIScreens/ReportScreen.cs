@@ -220,17 +220,17 @@ namespace LanraNia.Expenses.GUIScreens
 		/// <summary>
 		/// Opens the transactions matching the given tag
 		/// </summary>
-		/// <param name="_filter"></param>
-		private void DrillToTransactions(ITag _filter)
+		/// <param name="_tag"></param>
+		private void DrillToTransactions(ITag _tag)
 		{
 			// Works on a clone, so the report's filter is unchanged. The ID list matching the
 			// tag's category is replaced by this single ID. Expense, Income and any other category
 			// use ExpenseIDs.
 			ITransactionFilter flt = m_report.Filter.Clone();
 			ArrayList ids = new ArrayList(1);
-			ids.Add(_filter.ID);
+			ids.Add(_tag.ID);
 
-			switch(_filter.Category)
+			switch(_tag.Category)
 			{
 				case TagCategory.Account:		flt.AccountIDs    = ids; break;
 				case TagCategory.Counterparty:			flt.CounterpartIDs= ids; break;

@@ -8,7 +8,7 @@ namespace LanraNia.Expenses.GUIScreens
 {
 	/// <summary>
 	/// Lets the user pick one tag for the transaction in Context. The pick is written back in
-	/// m_applyBtn_OnClick, and the screen then navigates back.
+	/// tagListCtrl_ItemClicked, and the screen then navigates back.
 	/// </summary>
 	public sealed class TransactionTagsListScreen : BaseScreen, IScreen
 	{
@@ -146,8 +146,8 @@ namespace LanraNia.Expenses.GUIScreens
 			ScrollList tagListCtrl = _builder.CreateScrollList(_config.GetControlConfig("tag_list"));
 			tagListCtrl.CreateControls(_config.GetControlConfig(CONTEXT_KEY_SELECTED_TAG), new ScrollList.CreateControl(CreateListItem));
 			// Both a selection change and a click on the selected item apply the choice at once.
-			tagListCtrl.OnSelectionChanged	+= new OnControlEvent(m_applyBtn_OnClick);
-			tagListCtrl.OnSelectedClick		+= new OnControlEvent(m_applyBtn_OnClick);
+			tagListCtrl.OnSelectionChanged	+= new OnControlEvent(tagListCtrl_ItemClicked);
+			tagListCtrl.OnSelectedClick		+= new OnControlEvent(tagListCtrl_ItemClicked);
 			ChildControls.Add(tagListCtrl);
 			m_tagListCtrl = tagListCtrl;
 
@@ -166,13 +166,13 @@ namespace LanraNia.Expenses.GUIScreens
 			m_addNewBtn.OnClick		+= new OnControlEvent(NavigateAddTag);
 			ChildControls.Add(m_addNewBtn);
 
-			LabelButton doneBtn		= _builder.CreateNavButton(_config.GetControlConfig("cancel"));
-			doneBtn.Label			= GetLocalizedString("cancel");
-			doneBtn.OnClick			+= new OnControlEvent(m_discardBtn_OnClick);
-			ChildControls.Add(doneBtn);
+			LabelButton cancelBtn		= _builder.CreateNavButton(_config.GetControlConfig("cancel"));
+			cancelBtn.Label			= GetLocalizedString("cancel");
+			cancelBtn.OnClick			+= new OnControlEvent(cancelBtn_OnClick);
+			ChildControls.Add(cancelBtn);
 		}
 
-		private void m_discardBtn_OnClick(IControl _sender)
+		private void cancelBtn_OnClick(IControl _sender)
 		{
 			Close();
 		}
@@ -186,7 +186,7 @@ namespace LanraNia.Expenses.GUIScreens
 			Close();
 		}
 
-		private void m_applyBtn_OnClick(IControl _sender)
+		private void tagListCtrl_ItemClicked(IControl _sender)
 		{
 			ITag selected = m_tagListCtrl.SelectedObject as ITag;
 			ITag current = TagToEdit(null);

@@ -25,7 +25,7 @@ namespace LanraNia.Expenses.GUIScreens.BusinessControls
         private TransactionEntry m_transaction;
         private string sum;
         private string date;
-        private string string1;
+        private string tagLine;
         private float sumX;
         private float row2Y;
         private float row1Y;
@@ -63,24 +63,24 @@ namespace LanraNia.Expenses.GUIScreens.BusinessControls
                     if(m_transaction.IncomeExpenseTag.Category == TagCategory.Transfer)
                     {
                         //Если Transfer, то выводим имя счета откуда и счета куда переводим средства
-                        string1 = m_transaction.CounterpartyTag.Name + " -> " + m_transaction.AccountTag.Name;
+                        tagLine = m_transaction.CounterpartyTag.Name + " -> " + m_transaction.AccountTag.Name;
                     }
                     else
                     {
-                        string iename = "-"; //IncomeExpense
-                        string ename = "-"; //Counterparty
+                        string incomeExpenseName = "-"; //IncomeExpense
+                        string counterpartyName = "-"; //Counterparty
                         // Grouping-only tags show "-" in place of a name. The exception is a
                         // personal grouping-only category on the income/expense side.
                         if(m_transaction.IncomeExpenseTag.Kind != TagKind.Root || m_transaction.IncomeExpenseTag.Category == TagCategory.Split)
                         {
-                            iename = m_transaction.IncomeExpenseTag.Name;
+                            incomeExpenseName = m_transaction.IncomeExpenseTag.Name;
                         }
                         if(m_transaction.CounterpartyTag.Kind != TagKind.Root)
                         {
-                            ename = m_transaction.CounterpartyTag.Name;
+                            counterpartyName = m_transaction.CounterpartyTag.Name;
                         }
 
-                        string1 = iename + " / " + ename;
+                        tagLine = incomeExpenseName + " / " + counterpartyName;
                     }
 
                     // The date and the category line both start at the content's left edge. Only
@@ -155,7 +155,7 @@ namespace LanraNia.Expenses.GUIScreens.BusinessControls
 
                 e.Graphics.DrawString(sum, m_provider.GetStandardFont(), GetSumBrush(), sumX, row1Y);
                 e.Graphics.DrawString(date, m_provider.GetStandardFont(), textBrush, dateX, row1Y);
-                e.Graphics.DrawString(string1, m_provider.GetStandardFont(), textBrush, expenseX, row2Y);
+                e.Graphics.DrawString(tagLine, m_provider.GetStandardFont(), textBrush, expenseX, row2Y);
 
                 // A split part shows only its split mark and returns early, so it never shows the
                 // new or scheduled marks.
