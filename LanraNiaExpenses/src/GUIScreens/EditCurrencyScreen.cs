@@ -143,7 +143,7 @@ namespace LanraNia.Expenses.GUIScreens
             // The label is changed on the object before storage answers.
             m_currency.Label = GetText();
 
-            ((ITagStorage)m_businessLogic).SaveCurrency( m_currency, m_isHomeBtn.Selected, AddCurrency );
+            m_businessLogic.SaveCurrency( m_currency, m_isHomeBtn.Selected, AddCurrency );
         }
 
         private void AddCurrency( string _result, object _currency )

@@ -101,7 +101,7 @@ namespace LanraNia.Expenses.GUIScreens
                 // Must be assigned before GetCurrencies, because FillCurrencies writes to
                 // m_currencyBtn.
                 m_currencyBtn = currencyBtn;
-                ((ITagStorage)m_businessLogic).GetCurrencies( FillCurrencies );
+                m_businessLogic.GetCurrencies( FillCurrencies );
             }
 
             // The parent toggle appears only when there is more than one parent. parentSelect only
@@ -267,7 +267,7 @@ namespace LanraNia.Expenses.GUIScreens
             if ( m_currencyBtn != null && m_currencyBtn.Object != null )
                 m_tag.Currency = m_currencyBtn.Object as Currency;
 
-            ((ITagStorage)m_businessLogic).SaveTag( m_tag, m_parents[m_parentInd], AddTag );
+            m_businessLogic.SaveTag( m_tag, m_parents[m_parentInd], AddTag );
         }
 
         private void AddTag( string _result, object _tag )

@@ -20,9 +20,9 @@ namespace LanraNia.Expenses.GUIScreens
         {
             public void DoAction()
             {
-                ((BaseScreen)ActiveScreen).Context["popup_parameter"] = ((FilterEditScreen)ActiveScreen).m_filter.Name;
-                ((BaseScreen)ActiveScreen).Context["popup_result_callback"] = this.GetType().Name;
-                ((BaseScreen)ActiveScreen).Navigate("EditName", ((BaseScreen)ActiveScreen).GetLocalizedString("filter name"));
+                ActiveScreen.Context["popup_parameter"] = ((FilterEditScreen)ActiveScreen).m_filter.Name;
+                ActiveScreen.Context["popup_result_callback"] = this.GetType().Name;
+                ActiveScreen.Navigate("EditName", ActiveScreen.GetLocalizedString("filter name"));
             }
 
             /// <summary>
@@ -57,9 +57,9 @@ namespace LanraNia.Expenses.GUIScreens
         {
             public void DoAction()
             {
-                ((BaseScreen)ActiveScreen).Context["popup_parameter"] = ((FilterEditScreen)ActiveScreen).m_filter.NotesContains;
-                ((BaseScreen)ActiveScreen).Context["popup_result_callback"] = this.GetType().Name;
-                ((BaseScreen)ActiveScreen).Navigate("EditName", ((BaseScreen)ActiveScreen).GetLocalizedString("text in notes"));
+                ActiveScreen.Context["popup_parameter"] = ((FilterEditScreen)ActiveScreen).m_filter.NotesContains;
+                ActiveScreen.Context["popup_result_callback"] = this.GetType().Name;
+                ActiveScreen.Navigate("EditName", ActiveScreen.GetLocalizedString("text in notes"));
             }
 
             public bool Checked
@@ -83,15 +83,15 @@ namespace LanraNia.Expenses.GUIScreens
                 if (((FilterEditScreen)ActiveScreen).m_filter.StartDate == DateTime.MinValue)
                 {
                     DateTime now = DateTime.Now;
-                    ((BaseScreen)ActiveScreen).Context["popup_parameter"] = new DateTime(now.Year, now.Month, now.Day, 0, 0, 0);
+                    ActiveScreen.Context["popup_parameter"] = new DateTime(now.Year, now.Month, now.Day, 0, 0, 0);
                 }
                 else
                 {
-                    ((BaseScreen)ActiveScreen).Context["popup_parameter"] = ((FilterEditScreen)ActiveScreen).m_filter.StartDate;
+                    ActiveScreen.Context["popup_parameter"] = ((FilterEditScreen)ActiveScreen).m_filter.StartDate;
                 }
 
-                ((BaseScreen)ActiveScreen).Context["popup_result_callback"] = this.GetType().Name;
-                ((BaseScreen)ActiveScreen).Navigate("EditDate", ((BaseScreen)ActiveScreen).GetLocalizedString("start date"));
+                ActiveScreen.Context["popup_result_callback"] = this.GetType().Name;
+                ActiveScreen.Navigate("EditDate", ActiveScreen.GetLocalizedString("start date"));
             }
 
             public bool Checked
@@ -125,14 +125,14 @@ namespace LanraNia.Expenses.GUIScreens
                 if (((FilterEditScreen)ActiveScreen).m_filter.EndDate == DateTime.MaxValue)
                 {
                     DateTime now = DateTime.Now;
-                    ((BaseScreen)ActiveScreen).Context["popup_parameter"] = new DateTime(now.Year, now.Month, now.Day, 23, 59, 0);
+                    ActiveScreen.Context["popup_parameter"] = new DateTime(now.Year, now.Month, now.Day, 23, 59, 0);
                 }
                 else
                 {
-                    ((BaseScreen)ActiveScreen).Context["popup_parameter"] = ((FilterEditScreen)ActiveScreen).m_filter.EndDate;
+                    ActiveScreen.Context["popup_parameter"] = ((FilterEditScreen)ActiveScreen).m_filter.EndDate;
                 }
-                ((BaseScreen)ActiveScreen).Context["popup_result_callback"] = this.GetType().Name;
-                ((BaseScreen)ActiveScreen).Navigate("EditDate", ((BaseScreen)ActiveScreen).GetLocalizedString("end date"));
+                ActiveScreen.Context["popup_result_callback"] = this.GetType().Name;
+                ActiveScreen.Navigate("EditDate", ActiveScreen.GetLocalizedString("end date"));
             }
 
             public bool Checked
@@ -196,14 +196,14 @@ namespace LanraNia.Expenses.GUIScreens
                 // stores 0, which counts as set because Checked tests for > -1.
                 if (((FilterEditScreen)ActiveScreen).m_filter.SumAbove == -1)
                 {
-                    ((BaseScreen)ActiveScreen).Context["popup_parameter"] = new CurrencySum(null, 0);
+                    ActiveScreen.Context["popup_parameter"] = new CurrencySum(null, 0);
                 }
                 else
                 {
-                    ((BaseScreen)ActiveScreen).Context["popup_parameter"] = new CurrencySum(null, ((FilterEditScreen)ActiveScreen).m_filter.SumAbove);
+                    ActiveScreen.Context["popup_parameter"] = new CurrencySum(null, ((FilterEditScreen)ActiveScreen).m_filter.SumAbove);
                 }
-                ((BaseScreen)ActiveScreen).Context["popup_result_callback"] = this.GetType().Name;
-                ((BaseScreen)ActiveScreen).Navigate("EditSum", ((BaseScreen)ActiveScreen).GetLocalizedString("amount above"));
+                ActiveScreen.Context["popup_result_callback"] = this.GetType().Name;
+                ActiveScreen.Navigate("EditSum", ActiveScreen.GetLocalizedString("amount above"));
             }
 
             public bool Checked
@@ -232,15 +232,15 @@ namespace LanraNia.Expenses.GUIScreens
                 // Uses the same -1 sentinel as the lower limit.
                 if (((FilterEditScreen)ActiveScreen).m_filter.SumBelow == -1)
                 {
-                    ((BaseScreen)ActiveScreen).Context["popup_parameter"] = new CurrencySum(null, 0);
+                    ActiveScreen.Context["popup_parameter"] = new CurrencySum(null, 0);
                 }
                 else
                 {
-                    ((BaseScreen)ActiveScreen).Context["popup_parameter"] = new CurrencySum(null, ((FilterEditScreen)ActiveScreen).m_filter.SumBelow);
+                    ActiveScreen.Context["popup_parameter"] = new CurrencySum(null, ((FilterEditScreen)ActiveScreen).m_filter.SumBelow);
                 }
 
-                ((BaseScreen)ActiveScreen).Context["popup_result_callback"] = this.GetType().Name;
-                ((BaseScreen)ActiveScreen).Navigate("EditSum", ((BaseScreen)ActiveScreen).GetLocalizedString("amount below"));
+                ActiveScreen.Context["popup_result_callback"] = this.GetType().Name;
+                ActiveScreen.Navigate("EditSum", ActiveScreen.GetLocalizedString("amount below"));
             }
 
             public bool Checked

@@ -117,7 +117,7 @@ namespace LanraNia.Expenses.GUIScreens
 			// Apply is only visible during the delete confirmation, so only that state acts.
 			switch (m_state) {
 				case State.Delete:
-					((ITransactionStorage)m_businessLogic).RemoveFilter(
+					m_businessLogic.RemoveFilter(
 						(TransactionListFilter)m_tagListCtrl.SelectedObject, 
 						new OperationResult(this.RefreshList));
 					break;
@@ -146,7 +146,7 @@ namespace LanraNia.Expenses.GUIScreens
 		}
 
 		private void GetFilterList() {
-			((ITransactionStorage)m_businessLogic).GetFilters(new GetListResult(this.BindList));
+			m_businessLogic.GetFilters(new GetListResult(this.BindList));
 		}
 
 		/// <summary>
