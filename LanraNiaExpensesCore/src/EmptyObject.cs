@@ -14,9 +14,8 @@ namespace LanraNia.Expenses.Core
 		{
 			get
 			{
-				// This is the same value as IDServer.EMPTY_ID, the ID of an object that has not
-				// been assigned one yet.
-				return 0;
+				// The ID of an object that has not been assigned one yet.
+				return IDServer.EMPTY_ID;
 			}
 		}
 	}

@@ -467,7 +467,7 @@ namespace LanraNia.Expenses.Core
 			}
 			_split.m_parent = this;
 			// ID 0 marks a new part. Otherwise the part with the same ID is replaced in place.
-			if (_split.ID == 0)
+			if (_split.ID == IDServer.EMPTY_ID)
 			{
 				_split.GenerateID();
 				m_split.Add(_split);

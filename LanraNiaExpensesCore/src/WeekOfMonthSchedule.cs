@@ -66,8 +66,8 @@ namespace LanraNia.Expenses.Core
 				// first Monday on the 4th, 27 / 7 + 1 = 4, the 25th.
 				nextDate = nextDate.AddDays(advDays);
 				// calculate number of weeks
-				if (WeekNr==5)
-					week = (int)((DateTime.DaysInMonth(nextDate.Year, nextDate.Month) - nextDate.Day)/7)+1;
+				if (WeekNr==LAST_WEEK)
+					week = (DateTime.DaysInMonth(nextDate.Year, nextDate.Month) - nextDate.Day)/7+1;
 				nextDate = nextDate.AddDays(7 * (week-1));
 			}
 			// The result is always midnight, because it is built from day 1 at 00:00.

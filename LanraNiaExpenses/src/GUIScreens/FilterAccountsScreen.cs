@@ -95,7 +95,7 @@ namespace LanraNia.Expenses.GUIScreens
 			{
 				// The unboxing cast requires the stored IDs to be boxed Int32, otherwise it throws
 				// InvalidCastException.
-				if (m_IDs.Count == 1 && (Int32)m_IDs[0] == 4)
+				if (m_IDs.Count == 1 && (Int32)m_IDs[0] == CounterpartyRootTag.ROOT_ID)
 				{
 					return m_scr.GetLocalizedString("Payee: blank");
 				}

@@ -104,7 +104,7 @@ namespace LanraNia.Expenses.Storage {
 
 			for (int i = 0; i < accounts.Count; ++i) {
 				ITag current = accounts[i];
-				((ITagInternal)current).SetBalance(((CurrencySum)visitor.AccountBalance[(object)current]).Sum);
+				((ITagInternal)current).SetBalance(((CurrencySum)visitor.AccountBalance[current]).Sum);
 			}
 			visitor.CalculateTotal(DateTime.Now, m_mainFile.Rates, m_mainFile.Currencies.GetHomeCurrency(), null);
 			_callback(accounts, visitor.TotalBalance);
@@ -149,7 +149,7 @@ namespace LanraNia.Expenses.Storage {
 			}
 
 			// A new tag (ID 0) gets an ID and is attached under the parent.
-			if (tag.ID == 0) {
+			if (tag.ID == IDServer.EMPTY_ID) {
 				((Tag)tag).GenerateID();
 				SetTagParent(tag, parent);
 				_callback(null, tag);
@@ -220,7 +220,7 @@ namespace LanraNia.Expenses.Storage {
 				return "empty name";
 			}
 			// A new tag (ID 0) is also refused when its parent's ID is 0.
-			if (_parent == null || (_tag.ID == 0 && _parent.ID == _tag.ID)) {
+			if (_parent == null || (_tag.ID == IDServer.EMPTY_ID && _parent.ID == _tag.ID)) {
 				return "parent not set";
 			}
 			// Refuses a parent that is among the tag's own children, which would make the tree
@@ -410,7 +410,7 @@ namespace LanraNia.Expenses.Storage {
 				m_mainFile.DefaultAccount = (ITagInternal)_entry.AccountTag;
 			}
 
-			if (_entry.ID == 0) {
+			if (_entry.ID == IDServer.EMPTY_ID) {
 				_entry.GenerateID();
 				m_mainFile.TransactionEntries.AddSortedByDate(_entry);
 				// A new scheduled entry is the template itself; its missed occurrences are
@@ -737,7 +737,7 @@ namespace LanraNia.Expenses.Storage {
 		}
 
 		public void SaveCurrency(Currency _currency, bool _home, OperationResult _callback) {
-			if (_currency.ID == 0) {
+			if (_currency.ID == IDServer.EMPTY_ID) {
 				_currency.GenerateID();
 				m_mainFile.Currencies.Add(_currency);
 				// Passing false leaves the current home currency unchanged.
@@ -827,7 +827,7 @@ namespace LanraNia.Expenses.Storage {
 				_callback(res, _rate);
 				return;
 			}
-			if (_rate.ID == 0) {
+			if (_rate.ID == IDServer.EMPTY_ID) {
 				_rate.GenerateID();
 				m_mainFile.Rates.Add(_rate);
 				_callback(null, _rate);
