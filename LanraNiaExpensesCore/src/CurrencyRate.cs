@@ -12,8 +12,8 @@ namespace   LanraNia.Expenses.Core
     {
         // STORAGE 
         private int m_ID;
-        private Currency m_currency1;
-        private Currency m_currency2;
+        private Currency m_currencyTo;
+        private Currency m_currencyFrom;
         private decimal m_value;
         private DateTime m_date = DateTime.MinValue;
 
@@ -25,14 +25,14 @@ namespace   LanraNia.Expenses.Core
 
         public Currency CurrencyTo
         {
-            get { return m_currency1; }
-            set { m_currency1 = value; }
+            get { return m_currencyTo; }
+            set { m_currencyTo = value; }
         }
 
         public Currency CurrencyFrom
         {
-            get { return m_currency2; }
-            set { m_currency2 = value; }
+            get { return m_currencyFrom; }
+            set { m_currencyFrom = value; }
         }
 
         public decimal RateValue
@@ -47,8 +47,8 @@ namespace   LanraNia.Expenses.Core
         {
             m_ID = reader.ReadInt32();
             m_date = reader.ReadDateTime();
-            m_currency1 = (Currency) reader.ReadObject();
-            m_currency2 = (Currency) reader.ReadObject();
+            m_currencyTo = (Currency) reader.ReadObject();
+            m_currencyFrom = (Currency) reader.ReadObject();
             m_value = reader.ReadDecimal();
         }
 
@@ -57,8 +57,8 @@ namespace   LanraNia.Expenses.Core
             // Field order must match Deserialize. Both currencies are written as full objects.
             writer.Write(m_ID);
             writer.Write(m_date);
-            writer.WriteObject(m_currency1);
-            writer.WriteObject(m_currency2);
+            writer.WriteObject(m_currencyTo);
+            writer.WriteObject(m_currencyFrom);
             writer.Write(m_value);
         }
 
@@ -103,7 +103,7 @@ namespace   LanraNia.Expenses.Core
         }
         public override string ToString()
         {
-            return m_currency2.Label + "/" + m_currency1.Label + "=" + m_value.ToString();
+            return m_currencyFrom.Label + "/" + m_currencyTo.Label + "=" + m_value.ToString();
         }
 
         public static CurrencyRate CreateNew()

@@ -21,28 +21,28 @@ namespace   LanraNia.Expenses.Core
         /// Dates [1, 5, 9]: adding 5 goes after the existing 5, so equal dates keep insertion
         /// order. Adding 7 goes at index 2, and adding 0 falls through to index 0.
         /// </summary>
-        internal void Add(CurrencyRate _curr)
+        internal void Add(CurrencyRate _rate)
         {
-            if ((m_Entries.Count == 0) || (_curr.StartDate.CompareTo(this[m_Entries.Count-1].StartDate) >= 0))
+            if ((m_Entries.Count == 0) || (_rate.StartDate.CompareTo(this[m_Entries.Count-1].StartDate) >= 0))
             {
-                m_Entries.Add(_curr);
+                m_Entries.Add(_rate);
                 return;
             }
             if (m_Entries.Count == 1)
             {
-                m_Entries.Insert(0, _curr);
+                m_Entries.Insert(0, _rate);
                 return;
             }
             for (int i = m_Entries.Count - 2; i >= 0; --i)
             {
-                if (this[i].StartDate.CompareTo(_curr.StartDate) <= 0)
+                if (this[i].StartDate.CompareTo(_rate.StartDate) <= 0)
                 {
-                    m_Entries.Insert(i + 1, _curr);
+                    m_Entries.Insert(i + 1, _rate);
                     return;
                 }
 
             }
-            m_Entries.Insert(0, _curr);
+            m_Entries.Insert(0, _rate);
         }
 
         /// <summary>

@@ -184,19 +184,19 @@ namespace LanraNia.Expenses.Core
         /// <returns>if both objects are equal</returns>
         public override bool Equals(object obj)
         {
-            DayOfWeekSchedule show = obj as DayOfWeekSchedule;
-            if (show == null)
+            DayOfWeekSchedule other = obj as DayOfWeekSchedule;
+            if (other == null)
                 return false;
             // The comparison depends on order, so the same days listed in a different order are
             // not equal. Label is ignored.
-            if (show.m_dayNr.Length != m_dayNr.Length)
+            if (other.m_dayNr.Length != m_dayNr.Length)
                 return false;
-            for (int i = 0; i < show.m_dayNr.Length; i++)
+            for (int i = 0; i < other.m_dayNr.Length; i++)
             {
-                if (show.m_dayNr[i] != m_dayNr[i])
+                if (other.m_dayNr[i] != m_dayNr[i])
                     return false;
             }
-            if (show.m_N != m_N)
+            if (other.m_N != m_N)
                 return false;
             return true;
         }

@@ -133,11 +133,11 @@ namespace LanraNia.Expenses.Core
 
         internal TransactionEntryCollection Clone()
         {
-			TransactionEntryCollection stub = TransactionEntryCollection.CreateNew();
+			TransactionEntryCollection result = TransactionEntryCollection.CreateNew();
 			// Shallow copy: the new list is separate, but the entries are shared.
-			stub.m_Entries = (ArrayList)m_Entries.Clone();
+			result.m_Entries = (ArrayList)m_Entries.Clone();
 
-			return stub;
+			return result;
         }
 
 		public void VisitAll(ITransactionVisitor _visitor)

@@ -154,9 +154,9 @@ namespace LanraNia.Expenses.Core
 		/// <returns>result of comparison</returns>
 		public override bool Equals(object obj)
 		{
-			WeekOfMonthSchedule show = obj as WeekOfMonthSchedule;
+			WeekOfMonthSchedule other = obj as WeekOfMonthSchedule;
 			// Equality uses weekday and week number only.
-			return show != null && show.m_dayNr == m_dayNr && show.m_weekNr == m_weekNr;
+			return other != null && other.m_dayNr == m_dayNr && other.m_weekNr == m_weekNr;
 		}
 		/// <summary>
 		/// Hashcode of this object

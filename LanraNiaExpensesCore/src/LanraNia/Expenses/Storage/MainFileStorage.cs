@@ -598,9 +598,9 @@ namespace LanraNia.Expenses.Storage {
 				// this ID is updated.
 				res = "can't find budget";
 				for (int i = 0; i < m_mainFile.Budgets.Count; ++i) {
-					Budget list = (Budget)m_mainFile.Budgets[i];
-					if (list.ID == _entry.ID) {
-						list.CopyFrom(_entry);
+					Budget budget = (Budget)m_mainFile.Budgets[i];
+					if (budget.ID == _entry.ID) {
+						budget.CopyFrom(_entry);
 						res = null;
 					}
 				}
@@ -646,13 +646,13 @@ namespace LanraNia.Expenses.Storage {
 				return;
 			}
 
-			Budget future = (Budget)_entry.Clone();
-			future.SetDates(DateTime.Now);
-			DateTime dt = future.StartDate;
-			result.Add(future);
+			Budget current = (Budget)_entry.Clone();
+			current.SetDates(DateTime.Now);
+			DateTime dt = current.StartDate;
+			result.Add(current);
 
 			Budget next = (Budget)_entry.Clone();
-			next.SetDates(future.Period.NextRefDate(dt, Sign.Plus));
+			next.SetDates(current.Period.NextRefDate(dt, Sign.Plus));
 			result.Insert(0, next);
 
 			DateTime transdt = m_mainFile.TransactionEntries[0].Date.Date;
@@ -939,9 +939,9 @@ namespace LanraNia.Expenses.Storage {
 			AccountSumCalculator visitor = new AccountSumCalculator(accounts, false);
 			// The loop runs over a copy of the entries, so removing from TransactionEntries does
 			// not skip any.
-			ArrayList tobeDeleted = new ArrayList(m_mainFile.TransactionEntries.AsArray);
-			for (i = 0; i < tobeDeleted.Count; ++i) {
-				TransactionEntry te = (TransactionEntry)tobeDeleted[i];
+			ArrayList entries = new ArrayList(m_mainFile.TransactionEntries.AsArray);
+			for (i = 0; i < entries.Count; ++i) {
+				TransactionEntry te = (TransactionEntry)entries[i];
 				if (_filter.IsInFilter(te)) {
 					visitor.ProcessTransaction(te);
 					m_mainFile.TransactionEntries.Remove(te);
