@@ -393,25 +393,25 @@ namespace LanraNia.Expenses.GUIEngine
 			return new Rectangle(drawPoint.X, drawPoint.Y, (int)(contentSize.Width + 1), (int)(contentSize.Height + 1));
 		}
 
-		public void DrawRoundRectangle(Rectangle _rect, Graphics _e, Brush _brush)
+		public void DrawRoundRectangle(Rectangle _rect, Graphics _graphics, Brush _brush)
 		{
 			// Each corner is a filled ellipse diameter*2 square. The middle band and the top and
 			// bottom bars then fill the area between the corners.
 			int diameter = BaseControl.HORIZONTAL_BORDER * 2;
 			//top right arc
-			_e.FillEllipse(_brush, new Rectangle(_rect.X + _rect.Width - diameter * 2 - 1, _rect.Y, diameter * 2, diameter * 2)); 
+			_graphics.FillEllipse(_brush, new Rectangle(_rect.X + _rect.Width - diameter * 2 - 1, _rect.Y, diameter * 2, diameter * 2)); 
 			//bottom right arc  
-			_e.FillEllipse(_brush, new Rectangle(_rect.X + _rect.Width - diameter * 2 - 1, _rect.Y + _rect.Height - diameter * 2 - 1 , diameter * 2, diameter * 2)); 
+			_graphics.FillEllipse(_brush, new Rectangle(_rect.X + _rect.Width - diameter * 2 - 1, _rect.Y + _rect.Height - diameter * 2 - 1 , diameter * 2, diameter * 2)); 
 			//bottom left arc 		
-			_e.FillEllipse(_brush, new Rectangle(_rect.X, _rect.Y + _rect.Height - diameter * 2 - 1, diameter * 2, diameter * 2)); 
+			_graphics.FillEllipse(_brush, new Rectangle(_rect.X, _rect.Y + _rect.Height - diameter * 2 - 1, diameter * 2, diameter * 2)); 
 			//top left arc    	
-			_e.FillEllipse(_brush, new Rectangle(_rect.X, _rect.Y, diameter * 2, diameter * 2)); 	
+			_graphics.FillEllipse(_brush, new Rectangle(_rect.X, _rect.Y, diameter * 2, diameter * 2)); 	
 			//draw middle bar 
-			_e.FillRectangle(_brush, _rect.X, _rect.Y + diameter, _rect.Width, _rect.Height - diameter * 2);
+			_graphics.FillRectangle(_brush, _rect.X, _rect.Y + diameter, _rect.Width, _rect.Height - diameter * 2);
 			//draw horizontal top bar
-			_e.FillRectangle(_brush, _rect.X + diameter, _rect.Y, _rect.Width - diameter * 2, diameter);
+			_graphics.FillRectangle(_brush, _rect.X + diameter, _rect.Y, _rect.Width - diameter * 2, diameter);
 			// Bottom bar, mirroring the top one.
-			_e.FillRectangle(_brush, _rect.X + diameter, _rect.Y + _rect.Height - diameter, _rect.Width - diameter * 2, diameter);
+			_graphics.FillRectangle(_brush, _rect.X + diameter, _rect.Y + _rect.Height - diameter, _rect.Width - diameter * 2, diameter);
 		}
 		#endregion
 	}

@@ -405,21 +405,21 @@ namespace LanraNia.Expenses.GUIEngine
         /// Fills a rectangle whose corners are circles of diameter HORIZONTAL_BORDER*4. The
         /// rectangle should be at least that wide and high, or the strip sizes turn negative.
         /// </summary>
-        public void DrawRoundRectangle(Rectangle _rect, Graphics _e, Brush _brush)
+        public void DrawRoundRectangle(Rectangle _rect, Graphics _graphics, Brush _brush)
         {
             int padding = BaseControl.HORIZONTAL_BORDER *2;
             // The right and bottom circles are moved in by one pixel so they end inside the
             // rectangle.
-            _e.FillEllipse(_brush, new Rectangle(_rect.X+_rect.Width-padding*2-1, _rect.Y, padding*2, padding*2));
-            _e.FillEllipse(_brush, new Rectangle(_rect.X+_rect.Width-padding*2-1, _rect.Y+_rect.Height-padding*2-1, padding*2, padding*2));
-            _e.FillEllipse(_brush, new Rectangle(_rect.X, _rect.Y+_rect.Height-padding*2-1, padding*2, padding*2));
-            _e.FillEllipse(_brush, new Rectangle(_rect.X, _rect.Y, padding*2, padding*2));
+            _graphics.FillEllipse(_brush, new Rectangle(_rect.X+_rect.Width-padding*2-1, _rect.Y, padding*2, padding*2));
+            _graphics.FillEllipse(_brush, new Rectangle(_rect.X+_rect.Width-padding*2-1, _rect.Y+_rect.Height-padding*2-1, padding*2, padding*2));
+            _graphics.FillEllipse(_brush, new Rectangle(_rect.X, _rect.Y+_rect.Height-padding*2-1, padding*2, padding*2));
+            _graphics.FillEllipse(_brush, new Rectangle(_rect.X, _rect.Y, padding*2, padding*2));
 
             // The full-width middle band, then the top and bottom strips between the corner
             // circles.
-            _e.FillRectangle(_brush, _rect.X, _rect.Y+padding, _rect.Width, _rect.Height-padding*2);
-            _e.FillRectangle(_brush, _rect.X+padding, _rect.Y, _rect.Width-padding*2, padding);
-            _e.FillRectangle(_brush, _rect.X+padding, _rect.Y+_rect.Height-padding, _rect.Width-padding*2, padding);
+            _graphics.FillRectangle(_brush, _rect.X, _rect.Y+padding, _rect.Width, _rect.Height-padding*2);
+            _graphics.FillRectangle(_brush, _rect.X+padding, _rect.Y, _rect.Width-padding*2, padding);
+            _graphics.FillRectangle(_brush, _rect.X+padding, _rect.Y+_rect.Height-padding, _rect.Width-padding*2, padding);
         }
     }
 }

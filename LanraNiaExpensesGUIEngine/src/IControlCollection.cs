@@ -25,10 +25,10 @@ namespace LanraNia.Expenses.GUIEngine
 		{
 			get { return m_Entries.Count; }
 		}
-		public IControl this[int param]
+		public IControl this[int index]
 		{
-			get { return (IControl)m_Entries[param]; }
-			set { m_Entries[param] = value; }
+			get { return (IControl)m_Entries[index]; }
+			set { m_Entries[index] = value; }
 		}
 	}
 }

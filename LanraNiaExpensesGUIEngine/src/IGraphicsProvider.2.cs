@@ -49,7 +49,7 @@ namespace LanraNia.Expenses.GUIEngine
 
 		Rectangle GetAlignedContentRectangle(ContentAlignment alignment, SizeF contentSize, Rectangle clipRect);
 
-		void DrawRoundRectangle(Rectangle _rect, Graphics _e, Brush _brush);
+		void DrawRoundRectangle(Rectangle _rect, Graphics _graphics, Brush _brush);
 
 		void Dispose();
 	}

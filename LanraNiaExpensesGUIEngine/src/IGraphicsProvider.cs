@@ -48,7 +48,7 @@ namespace LanraNia.Expenses.GUIEngine
 		}
         void GetBuffer(int _width, int _height, out Bitmap bitmap, out Graphics graphics);
         Rectangle GetAlignedContentRectangle(ContentAlignment alignment, SizeF contentSize, Rectangle clipRect);
-        void DrawRoundRectangle(Rectangle _rect, Graphics _e, Brush _brush);
+        void DrawRoundRectangle(Rectangle _rect, Graphics _graphics, Brush _brush);
 
         void Dispose();
     }

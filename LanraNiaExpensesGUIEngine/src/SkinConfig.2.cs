@@ -145,13 +145,13 @@ namespace LanraNia.Expenses.GUIEngine
 		/// Writes #RRGGBB in uppercase hex and drops alpha. Eight pure colours come back as names
 		/// instead. Example: (255,128,0) gives "#FF8000", (255,0,0) gives "red".
 		/// </summary>
-		public static string SerializeColor(Color _key)
+		public static string SerializeColor(Color _color)
 		{
 			StringBuilder str = new StringBuilder();
 			str.Append("#");
-			str.Append(ByteToHex(_key.R));
-			str.Append(ByteToHex(_key.G));
-			str.Append(ByteToHex(_key.B));
+			str.Append(ByteToHex(_color.R));
+			str.Append(ByteToHex(_color.G));
+			str.Append(ByteToHex(_color.B));
 			string key = str.ToString();
 			switch (key)
 			{

@@ -104,14 +104,14 @@ namespace LanraNia.Expenses.GUIEngine
         /// Writes only R, G and B, so alpha is lost. Eight pure colours come out as names, anything
         /// else as hex. For example, (255,128,0) gives "#FF8000", and (255,255,255) gives "white".
         /// </summary>
-        public static string SerializeColor(Color _key)
+        public static string SerializeColor(Color _color)
         {
             StringBuilder sb = new StringBuilder();
             sb.Append('#');
 
-            sb.Append(ByteToHex(_key.R));
-            sb.Append(ByteToHex(_key.G));
-            sb.Append(ByteToHex(_key.B));
+            sb.Append(ByteToHex(_color.R));
+            sb.Append(ByteToHex(_color.G));
+            sb.Append(ByteToHex(_color.B));
 
             string result = sb.ToString();
 

@@ -44,11 +44,11 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 		public void Show(SelectCallback _callback)
 		{
 			// The callback is stored until a button is clicked, and a later Show replaces it.
-			m_result = _callback;
+			m_callback = _callback;
 			Show();
 		}
 
-		private SelectCallback m_result = null;
+		private SelectCallback m_callback = null;
 
 		/// <summary>Shows the popup window</summary>
 		private void Show()
@@ -137,7 +137,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 			// open another popup. A click that comes before Show(callback) was ever called finds
 			// no callback.
 			Hide();
-			m_result(((IBusinessControl)_sender).Object);
+			m_callback(((IBusinessControl)_sender).Object);
 		}
 
 		private void button_OnPushed(IControl _sender)

@@ -24,7 +24,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
         /// <summary>
         /// The callback to be notified after the command was selected.
         /// </summary>
-        private SelectCallback m_result;
+        private SelectCallback m_callback;
 
         public ButtonPopup(string _id, IGraphicsProvider _provider) : base(_id, _provider)
         {
@@ -53,7 +53,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
         /// <param name="_callback"></param>
         public void Show(SelectCallback _callback)
         {
-            this.m_result = _callback;
+            this.m_callback = _callback;
             this.Show();
         }
 
@@ -154,7 +154,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
             // be an IBusinessControl, and Show(callback) must have run before any click. The
             // callback receives the button's Object as the command.
             Hide();
-            m_result((_sender as IBusinessControl).Object);
+            m_callback((_sender as IBusinessControl).Object);
         }
 
         /// <summary>

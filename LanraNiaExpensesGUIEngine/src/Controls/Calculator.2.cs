@@ -76,7 +76,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 			}
 
 			EqualsButton.Parent = this;
-			EqualsButton.OnClick += new OnControlEvent(EqualsPushed);
+			EqualsButton.OnClick += new OnControlEvent(EqualsButton_OnClick);
 			EqualsButton.Sticky = true;
 
 			ClearEqualsButton();
@@ -86,7 +86,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 		/// First press applies any pending operation (unless one was just chosen) and opens the
 		/// operator popup; a second press while it is open only closes it.
 		/// </summary>
-		private void EqualsPushed(IControl _sender)
+		private void EqualsButton_OnClick(IControl _sender)
 		{
 			if(!OperationSelect.Visible)
 			{
@@ -277,7 +277,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 		public override void ControlDispose()
 		{
 			BackspaceButton.OnClick -= new OnControlEvent(BackspaceButton_OnClick);
-			EqualsButton.OnClick	-= new OnControlEvent(EqualsPushed);
+			EqualsButton.OnClick	-= new OnControlEvent(EqualsButton_OnClick);
 
 			for(int i = 0 ; i < NumberButtons.Length ; i ++)
 			{

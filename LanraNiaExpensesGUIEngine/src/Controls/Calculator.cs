@@ -102,14 +102,14 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 
 			// equals
 			this.EqualsButton.Parent = this ;
-			this.EqualsButton.OnClick += new OnControlEvent ( this.EqualsPushed ) ;
+			this.EqualsButton.OnClick += new OnControlEvent ( this.EqualsButton_OnClick ) ;
 			this.EqualsButton.Sticky = true ;
 			this.ClearEqualsButton ( ) ;
 			
 
 		}
 
-		private void EqualsPushed ( IControl _sender ) {
+		private void EqualsButton_OnClick ( IControl _sender ) {
 
 			if ( ! this.OperationSelect.Visible ) {
 
@@ -329,7 +329,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 
 			// remove event handlers
 			this.BackspaceButton.OnClick -= new OnControlEvent ( this.BackspaceButton_OnClick ) ;
-			this.EqualsButton.OnClick -= new OnControlEvent ( this.EqualsPushed ) ;
+			this.EqualsButton.OnClick -= new OnControlEvent ( this.EqualsButton_OnClick ) ;
 
 			for ( int i = 0 ; i < this.NumberButtons.Length ; i ++ ) {
 

@@ -51,11 +51,11 @@ namespace LanraNia.Expenses.GUIEngine.Controls
         /// </summary>
         private void RecalcLabelProperties(Graphics _graphics)
         {
-            SizeF m_size = _graphics.MeasureString(m_button.Label, m_provider.GetStandardFont());
-            Rectangle m_labelRectangle = m_provider.GetAlignedContentRectangle(GUIEngine.ContentAlignment.MiddleLeft, m_size, m_button.ContentRectangle);
+            SizeF labelSize = _graphics.MeasureString(m_button.Label, m_provider.GetStandardFont());
+            Rectangle labelRectangle = m_provider.GetAlignedContentRectangle(GUIEngine.ContentAlignment.MiddleLeft, labelSize, m_button.ContentRectangle);
             
-            m_labelY = m_labelRectangle.Top;
-            m_labelX = m_labelRectangle.Left;
+            m_labelY = labelRectangle.Top;
+            m_labelX = labelRectangle.Left;
             CalcCheckedMark(m_button.ClientRectangle, out m_checkedX, out m_checkedY, out m_checkedD);
         }
 

@@ -42,37 +42,36 @@ namespace LanraNia.Expenses.GUIEngine.Controls
         {
             m_labelRectangle = Rectangle.Empty;
 
-            Rectangle m_clientRectangle = m_button.ClientRectangle;
-            Direction m_direction = m_button.Direction;
+            Rectangle clientRectangle = m_button.ClientRectangle;
             // A Direction outside these four leaves the previous line coordinates in place.
-            switch (m_direction)
+            switch (m_button.Direction)
             {
                 case Direction.Down:
                     {
-                        lineX1 = m_clientRectangle.Left;
-                        lineY1 = lineY2 = m_clientRectangle.Bottom;
-                        lineX2 = m_clientRectangle.Right;
+                        lineX1 = clientRectangle.Left;
+                        lineY1 = lineY2 = clientRectangle.Bottom;
+                        lineX2 = clientRectangle.Right;
                     }
                     break;
                 case Direction.Left:
                     {
-                        lineX1 = lineX2 = m_clientRectangle.Left;
-                        lineY1 = m_clientRectangle.Top;
-                        lineY2 = m_clientRectangle.Bottom;
+                        lineX1 = lineX2 = clientRectangle.Left;
+                        lineY1 = clientRectangle.Top;
+                        lineY2 = clientRectangle.Bottom;
                     }
                     break;
                 case Direction.Right:
                     {
-                        lineX1 = lineX2 = m_clientRectangle.Right;
-                        lineY1 = m_clientRectangle.Top;
-                        lineY2 = m_clientRectangle.Bottom;
+                        lineX1 = lineX2 = clientRectangle.Right;
+                        lineY1 = clientRectangle.Top;
+                        lineY2 = clientRectangle.Bottom;
                     }
                     break;
                 case Direction.Up:
                     {
-                        lineX1 = m_clientRectangle.Left;
-                        lineY1 = lineY2 = m_clientRectangle.Top;
-                        lineX2 = m_clientRectangle.Right;
+                        lineX1 = clientRectangle.Left;
+                        lineY1 = lineY2 = clientRectangle.Top;
+                        lineX2 = clientRectangle.Right;
                     }
                     break;
             }
@@ -80,8 +79,8 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 
         private void RecalcLabelProperties(Graphics _graphics)
         {
-            SizeF m_size = _graphics.MeasureString(m_button.Label, m_provider.GetStandardFont());
-            m_labelRectangle = m_provider.GetAlignedContentRectangle(m_button.ContentAlignment, m_size, m_button.ContentRectangle);
+            SizeF labelSize = _graphics.MeasureString(m_button.Label, m_provider.GetStandardFont());
+            m_labelRectangle = m_provider.GetAlignedContentRectangle(m_button.ContentAlignment, labelSize, m_button.ContentRectangle);
         }
 
         public void PaintDefault(PaintEventArgs e)

@@ -48,11 +48,11 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 			BackspaceButton.OnClick += new OnControlEvent(BackspaceButton_OnClick);
 
 			CursorLeftBtn.Parent = this;
-			CursorLeftBtn.OnSmallChange += new OnControlEvent(CursorLeftButton_OnClick);
-			CursorLeftBtn.OnBigChange   += new OnControlEvent(CursorLeftButton_OnClick);
+			CursorLeftBtn.OnSmallChange += new OnControlEvent(CursorLeftBtn_OnChange);
+			CursorLeftBtn.OnBigChange   += new OnControlEvent(CursorLeftBtn_OnChange);
 			CursorRightBtn.Parent = this;
-			CursorRightBtn.OnSmallChange += new OnControlEvent(CursorRightButton_OnClick);
-			CursorRightBtn.OnBigChange   += new OnControlEvent(CursorRightButton_OnClick);
+			CursorRightBtn.OnSmallChange += new OnControlEvent(CursorRightBtn_OnChange);
+			CursorRightBtn.OnBigChange   += new OnControlEvent(CursorRightBtn_OnChange);
 
 			ShiftBtn.Parent = this;
 			ShiftBtn.Sticky = true;
@@ -110,13 +110,13 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 			InitKeys();
 		}
 
-		private void CursorRightButton_OnClick(IControl _sender)
+		private void CursorRightBtn_OnChange(IControl _sender)
 		{
 			if(TextButton.CursorPosition < TextButton.Label.Length)
 				TextButton.CursorPosition = TextButton.CursorPosition + 1;
 		}
 		
-		private void CursorLeftButton_OnClick(IControl _sender)
+		private void CursorLeftBtn_OnChange(IControl _sender)
 		{
 			if(TextButton.CursorPosition > 0)
 				TextButton.CursorPosition = TextButton.CursorPosition - 1;
@@ -200,7 +200,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 
 		private void keyButton_OnNextKey(IControl _sender)
 		{
-			InsertKey((_sender as KeyButton).CurrentKey);
+			ReplaceLastKey((_sender as KeyButton).CurrentKey);
 		}
 
 		/// <summary>
@@ -231,7 +231,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 		/// Replaces the character left of the cursor with the key's next letter when one key is
 		/// tapped repeatedly; cursor does not move.
 		/// </summary>
-		private void InsertKey(char _key)
+		private void ReplaceLastKey(char _key)
 		{
 			if(!keyAdded)
 				return;

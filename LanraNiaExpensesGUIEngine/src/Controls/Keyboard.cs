@@ -44,12 +44,12 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 
 			CursorLeftBtn.Parent = this;
 			// Small and big scroll changes both move the cursor by one character.
-			CursorLeftBtn.OnSmallChange += new OnControlEvent(CursorLeftButton_OnClick);
-			CursorLeftBtn.OnBigChange += new OnControlEvent(CursorLeftButton_OnClick);
+			CursorLeftBtn.OnSmallChange += new OnControlEvent(CursorLeftBtn_OnChange);
+			CursorLeftBtn.OnBigChange += new OnControlEvent(CursorLeftBtn_OnChange);
 
 			CursorRightBtn.Parent = this;
-			CursorRightBtn.OnSmallChange += new OnControlEvent(CursorRightButton_OnClick);
-			CursorRightBtn.OnBigChange += new OnControlEvent(CursorRightButton_OnClick);
+			CursorRightBtn.OnSmallChange += new OnControlEvent(CursorRightBtn_OnChange);
+			CursorRightBtn.OnBigChange += new OnControlEvent(CursorRightBtn_OnChange);
 
 			ShiftBtn.Parent = this;
 			ShiftBtn.Sticky = true;
@@ -107,14 +107,14 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 			InitKeys();
 		}
 
-		private void CursorRightButton_OnClick(IControl _sender)
+		private void CursorRightBtn_OnChange(IControl _sender)
 		{
 			if (TextButton.CursorPosition < TextButton.Label.Length)
 			{
 				TextButton.CursorPosition += 1;
 			}
 		}
-		private void CursorLeftButton_OnClick(IControl _sender)
+		private void CursorLeftBtn_OnChange(IControl _sender)
 		{
 			if (TextButton.CursorPosition > 0)
 			{
@@ -206,7 +206,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 
 		private void keyButton_OnNextKey(IControl _sender)
 		{
-			InsertKey(((KeyButton) _sender).CurrentKey);
+			ReplaceLastKey(((KeyButton) _sender).CurrentKey);
 		}
 
 		/// <summary>
@@ -246,7 +246,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 		/// <summary>
 		/// Overwrites the character before the cursor, so the length and cursor stay the same.
 		/// </summary>
-		private void InsertKey(char _key)
+		private void ReplaceLastKey(char _key)
 		{
 			if (!lastKeyAdded)
 			{

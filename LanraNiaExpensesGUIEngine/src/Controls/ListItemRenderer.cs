@@ -41,8 +41,8 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 
         private void RecalcLabelProperties(Graphics _graphics)
         {
-            SizeF m_size = _graphics.MeasureString(m_button.Label, m_provider.GetStandardFont());
-            m_labelRectangle = m_provider.GetAlignedContentRectangle(m_button.ContentAlignment, m_size, m_button.ContentRectangle);
+            SizeF labelSize = _graphics.MeasureString(m_button.Label, m_provider.GetStandardFont());
+            m_labelRectangle = m_provider.GetAlignedContentRectangle(m_button.ContentAlignment, labelSize, m_button.ContentRectangle);
         }
 
         public void PaintDefault(PaintEventArgs e)

@@ -11,7 +11,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 
         // Member Variables
         private ScrollList m_listCtrl = null;
-        private SelectCallback m_result;
+        private SelectCallback m_callback;
 
         // Constructor
         public SelectPopup(  String _id, IGraphicsProvider _provider ) : base(_id, _provider)
@@ -39,7 +39,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
         {
             m_listCtrl.List = _list;
             m_listCtrl.Init(0);
-            m_result = _callback;
+            m_callback = _callback;
             Show();
         }
         private void Show()
@@ -97,7 +97,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
             Hide();
 
             // notify of the selected item
-            m_result(m_listCtrl.SelectedObject);
+            m_callback(m_listCtrl.SelectedObject);
         }
     }
 }

@@ -25,7 +25,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
         /// <summary>
         /// The selection callback.
         /// </summary>
-        private SelectCallback m_result;
+        private SelectCallback m_callback;
 
         /// <summary>
         /// The only constructor of the class
@@ -64,7 +64,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
         {
             this.m_listCtrl.List = _list;
             this.m_listCtrl.Init(0);
-            this.m_result = _callback;
+            this.m_callback = _callback;
             this.Show();
         }
 
@@ -144,7 +144,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
             // popup. A callback must have been passed to Show before any item is tapped. Only taps
             // reach here, because setting SelectedObject raises no event.
             Hide();
-            m_result.Invoke(this.m_listCtrl.SelectedObject);
+            m_callback.Invoke(this.m_listCtrl.SelectedObject);
         }
     }
 }

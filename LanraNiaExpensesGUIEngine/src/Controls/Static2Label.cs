@@ -56,11 +56,11 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 
         private void RecalcLabelProperties(Graphics _graphics)
         {
-            SizeF m_size = _graphics.MeasureString(m_label2, m_provider.GetStandardFont());
+            SizeF labelSize = _graphics.MeasureString(m_label2, m_provider.GetStandardFont());
 
             // Only the second line is measured. Example: a content bottom of 60 and a text height
             // of 14 give a Y of 46 minus VERTICAL_BORDER.
-            m_label2Y = ContentRectangle.Bottom - m_size.Height - VERTICAL_BORDER;
+            m_label2Y = ContentRectangle.Bottom - labelSize.Height - VERTICAL_BORDER;
         }
 
         public override void ControlOnPaint(PaintEventArgs e)
