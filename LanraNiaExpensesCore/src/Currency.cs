@@ -68,9 +68,7 @@ namespace   LanraNia.Expenses.Core
 
         public static Currency CreateNew()
         {
-            Currency result = new Currency();
-
-            return result;
+            return new Currency();
         }
 
          public override bool Equals(object _obj)

@@ -108,9 +108,7 @@ namespace   LanraNia.Expenses.Core
 
         public static CurrencyRate CreateNew()
         {
-            CurrencyRate result = new CurrencyRate();
-
-            return result;
+            return new CurrencyRate();
         }
 
         internal CurrencyRate Clone()

@@ -48,8 +48,7 @@ namespace LanraNia.Expenses.Core
 		/// </summary>
 		public void ShiftPeriod(Sign _sign)
 		{
-			DateTime newdate = m_period.NextRefDate(Filter.StartDate, _sign);
-			SetDates(newdate);
+			SetDates(m_period.NextRefDate(Filter.StartDate, _sign));
 		}
 
 		public IDateWindow Period

@@ -241,9 +241,7 @@ namespace   LanraNia.Expenses.Core
 
         internal static Tag CreateNew()
         {
-            Tag result = new Tag();
-
-            return result;
+            return new Tag();
         }
 
         public override string ToString()

@@ -171,8 +171,7 @@ namespace LanraNia.Expenses.GUIEngine
 			{
 				// "=" gets the drop-down renderer rather than the function-button renderer the
 				// other keys use.
-				LabelButton btn = CreateDropDownButton(_config.GetControlConfig("="));                
-                calc.EqualsButton = btn;
+				calc.EqualsButton = CreateDropDownButton(_config.GetControlConfig("="));
             }
 
 
@@ -459,8 +458,7 @@ namespace LanraNia.Expenses.GUIEngine
 			// KeyButtons must hold KEY_COUNT slots.
 			for( i = 0; i < Keyboard.KEY_COUNT; i++)
 			{
-                KeyButton key = CreateKeyButton(_config.GetControlConfig("k_" + i.ToString()));
-				kb.KeyButtons[i] = key;
+				kb.KeyButtons[i] = CreateKeyButton(_config.GetControlConfig("k_" + i.ToString()));
 			}
 			
             LabelButton btn = CreateFuncButton(_config.GetControlConfig("backspace"));

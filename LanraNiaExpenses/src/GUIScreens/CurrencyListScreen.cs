@@ -95,8 +95,7 @@ namespace LanraNia.Expenses.GUIScreens
 
 		IBusinessControl CreateListItem(ControlConfig _config)
 		{
-			CurrencyControl ctrl = m_builder.CreateCurrencyControl(_config);
-			return ctrl;
+			return m_builder.CreateCurrencyControl(_config);
 		}
 
 		public void Construct(ScreenConfig _config, ControlBuilder _builder)

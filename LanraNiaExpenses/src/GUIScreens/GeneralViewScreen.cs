@@ -117,8 +117,7 @@ namespace LanraNia.Expenses.GUIScreens
 
         private IBusinessControl CreateListItem(ControlConfig _config)
         {
-            TransactionControl control = m_builder.CreateTransactionControl(_config);
-            return control;
+            return m_builder.CreateTransactionControl(_config);
         }
 
         public void Construct(ScreenConfig _config, ControlBuilder _builder)

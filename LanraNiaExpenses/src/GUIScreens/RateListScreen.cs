@@ -93,8 +93,7 @@ namespace LanraNia.Expenses.GUIScreens
 
 		IBusinessControl CreateListItem(ControlConfig _config)
 		{
-			CurrencyRateControl cctrl = m_builder.CreateCurrencyRateControl(_config);
-			return cctrl;
+			return m_builder.CreateCurrencyRateControl(_config);
 		}
 
 		public void Construct(ScreenConfig _config, ControlBuilder _builder)

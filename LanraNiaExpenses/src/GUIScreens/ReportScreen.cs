@@ -62,8 +62,7 @@ namespace LanraNia.Expenses.GUIScreens
 
 		private IReportItemControl CreateListItem(ControlConfig _config)
 		{
-			BarReportItemControl reportItem = m_builder.CreateBarReportItem(_config);
-			return reportItem;
+			return m_builder.CreateBarReportItem(_config);
 		}
 
 		/// <summary>

@@ -67,8 +67,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
             this.Visible = true;
             for (int i = 0; i < this.Buttons.Length; i++)
             {
-                LabelButton button = this.Buttons[i];
-                button.Visible = true;
+                this.Buttons[i].Visible = true;
             }
         }
 
@@ -80,8 +79,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
             this.Visible = false;
             for (int i = 0; i < this.Buttons.Length; i++)
             {
-                LabelButton button = this.Buttons[i];
-                button.Visible = false;
+                this.Buttons[i].Visible = false;
             }
         }
 

@@ -333,9 +333,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 
 			for ( int i = 0 ; i < this.NumberButtons.Length ; i ++ ) {
 
-				IControl button = this.NumberButtons[i] ;
-
-				button.OnClick -= new OnControlEvent ( this.numberButton_OnClick ) ;
+				this.NumberButtons[i].OnClick -= new OnControlEvent ( this.numberButton_OnClick ) ;
 			}
 		}
 

@@ -282,9 +282,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls {
             // draw the buttons ...
             for ( int i = 0 ; i < this.ChildControls.Count ; i ++ ) {
 
-                IControl control = this.ChildControls[i] ;
-
-                control.OnPaint ( e ) ;
+                this.ChildControls[i].OnPaint ( e ) ;
             }
         }
 

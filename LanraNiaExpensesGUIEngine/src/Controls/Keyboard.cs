@@ -130,8 +130,7 @@ namespace LanraNia.Expenses.GUIEngine.Controls
 			keyIndex *= KEY_COUNT;
 			for (int i = 0; i < KEY_COUNT; i++)
 			{
-				KeyButton keyButton = KeyButtons[i];
-				keyButton.Label = Keys[keyIndex + i];
+				KeyButtons[i].Label = Keys[keyIndex + i];
 			}
 		}
 

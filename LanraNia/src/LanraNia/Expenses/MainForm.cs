@@ -518,11 +518,9 @@ namespace LanraNia.Expenses
 		/// <returns>True if "Yes" button was clicked, false if "No" button was pressed</returns>
 		public bool ShowYesNoDialog(string _message)
 		{
-			DialogResult dr = MessageBox.Show(
+			return MessageBox.Show(
 				_message, "moneyharp", MessageBoxButtons.YesNo,
-				MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
-
-			return dr == DialogResult.Yes;
+				MessageBoxIcon.None, MessageBoxDefaultButton.Button1) == DialogResult.Yes;
 		}
 
 		/// <summary>

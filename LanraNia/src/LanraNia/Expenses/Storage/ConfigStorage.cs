@@ -18,12 +18,8 @@ namespace LanraNia.Expenses.Storage {
 
             public DEVMODE() { 
                 mData = new Byte[Size];
-                Int16 intValue = Size;
-                Byte[] byteArray;
-                // Size
-                byteArray = BitConverter.GetBytes(intValue);
                 // Size is written at offset 68 as a two-byte value in host byte order.
-                byteArray.CopyTo(mData, 68 /* Marshal.SizeOf(dmDeviceName) */+ 0);
+                BitConverter.GetBytes(Size).CopyTo(mData, 68 /* Marshal.SizeOf(dmDeviceName) */+ 0);
             }
 
             public Byte[] ToByteArray() { 
@@ -36,8 +32,7 @@ namespace LanraNia.Expenses.Storage {
                     return BitConverter.ToInt32(mData, 68 + 4);
                 }
                 set {
-                    Byte[] byteArray = BitConverter.GetBytes(value);
-                    byteArray.CopyTo(mData, 68 + 4);
+                    BitConverter.GetBytes(value).CopyTo(mData, 68 + 4);
                 }
             }
 
@@ -48,8 +43,7 @@ namespace LanraNia.Expenses.Storage {
                     return BitConverter.ToInt32(mData, 68 + 4 + 2 + 2 + 4 + 2 * 20 + 4 * 12);
                 }
                 set {
-                    Byte[] byteArray = BitConverter.GetBytes(value);
-                    byteArray.CopyTo(mData, 68 + 4 + 2 + 2 + 4 + 2 * 20 + 4 * 12);
+                    BitConverter.GetBytes(value).CopyTo(mData, 68 + 4 + 2 + 2 + 4 + 2 * 20 + 4 * 12);
                 }
             }
 

@@ -293,8 +293,7 @@ namespace LanraNia.Expenses.Storage {
 
 		public void CreateTransaction(GetTransactionsResult _callback) {
 			TransactionEntryCollection result = TransactionEntryCollection.CreateNew();
-			TransactionEntry te = NewTransaction();
-			result.Add(te);
+			result.Add(NewTransaction());
 			_callback(result, null);
 		}
 
@@ -353,8 +352,7 @@ namespace LanraNia.Expenses.Storage {
 			}
 
 			TransactionRateProcessor proc = new TransactionRateProcessor(m_mainFile.Rates);
-			ApplyRateResult rr = proc.ProcessTransaction(_entry);
-			_callback(null, _entry, rr);
+			_callback(null, _entry, proc.ProcessTransaction(_entry));
 		}
 
 		/// <summary>
