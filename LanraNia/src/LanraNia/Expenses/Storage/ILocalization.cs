@@ -4,7 +4,7 @@ namespace LanraNia.Expenses.Storage
 	{
 		string GetString(string _id);
 		/// <summary>
-		/// Lists every text key GetString can look up, in alphabetical order.
+		/// The labels of the built-in keyboard's keys, in the order the key buttons take them.
 		/// </summary>
 		string[] GetKeysAbc();
 	}
