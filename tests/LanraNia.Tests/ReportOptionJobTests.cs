@@ -489,7 +489,7 @@ namespace LanraNia.Tests
 		}
 
 		[Fact]
-		public void Export_WritesOneUnquotedRowPerTransactionOfTheFilterOrOfAll()
+		public void Export_WritesOneRowPerTransactionOfTheFilterOrOfAll_QuotingAFieldThatHoldsACommaOrAQuote()
 		{
 			DateTime day = new DateTime(2024, 5, 6, 7, 8, 0);
 			string folder = Data(() =>
@@ -497,7 +497,7 @@ namespace LanraNia.Tests
 				TransactionEntry te = Entry(Tag(Root(TagCategory.Expense), "Food"), -10.5m, day, Tag(Root(TagCategory.Counterparty), "Shop"));
 				te.AddCustomTag(Tag(Root(TagCategory.Custom), "Trip"));
 				te.AddCustomTag(Tag(Root(TagCategory.Custom), "Ski"));
-				Entry(Tag(Root(TagCategory.Income), "Salary"), 100, day.AddDays(1));
+				Entry(Tag(Root(TagCategory.Income), "Salary"), 100, day.AddDays(1), Tag(Root(TagCategory.Counterparty), "Boss, \"Ltd\""));
 			});
 			TransactionListFilter expenses = new TransactionListFilter();
 			expenses.ExpensesFilterShortcut(TagCategory.Expense);
@@ -508,7 +508,7 @@ namespace LanraNia.Tests
 			Assert.Equal("Exported OK", result);
 			Assert.Equal(new[] { "Date,Sum,Currency,Category,Payee,Account,Tags", new TransactionDate(day) + ",-10.5,$,Food,Shop,Cash,Trip;Ski;" }, File.ReadAllLines(csv));
 			S.ExportToCSV(csv, null, (e, o) => result = e);
-			Assert.Equal(new TransactionDate(day.AddDays(1)) + ",100,$,Salary,Shop,Cash,", File.ReadAllLines(csv)[2]);
+			Assert.Equal(new TransactionDate(day.AddDays(1)) + ",100,$,Salary,\"Boss, \"\"Ltd\"\"\",Cash,", File.ReadAllLines(csv)[2]);
 		}
 
 		[Fact]

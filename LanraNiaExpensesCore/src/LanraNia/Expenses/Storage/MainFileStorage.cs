@@ -997,7 +997,7 @@ namespace LanraNia.Expenses.Storage {
 					for (int j = 0; j < tags.Count; ++j) {
 						sb.Append(tags[j] + ";");
 					}
-					sw.WriteLine(string.Join(",", new string[] { te.Date.ToString(), te.Sum.ToString(), te.TransactionCurrency.ToString(), te.IncomeExpenseTag.Name, te.CounterpartyTag.Name, te.AccountTag.Name, sb.ToString() }));
+					sw.WriteLine(string.Join(",", new string[] { CsvField(te.Date.ToString()), CsvField(te.Sum.ToString()), CsvField(te.TransactionCurrency.ToString()), CsvField(te.IncomeExpenseTag.Name), CsvField(te.CounterpartyTag.Name), CsvField(te.AccountTag.Name), CsvField(sb.ToString()) }));
 				}
 			}
 			catch (IOException) {
@@ -1010,6 +1010,12 @@ namespace LanraNia.Expenses.Storage {
 				sw.Close();
 			}
 			_result("Exported OK", null);
+		}
+
+		// A field holding a comma, a quote or a line break is quoted, its quotes doubled.
+		private static string CsvField(string _field) {
+			if (_field.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) < 0) return _field;
+			return "\"" + _field.Replace("\"", "\"\"") + "\"";
 		}
 
 		private TransactionEntryCollection GetTransactionList(ITransactionFilter _filter) {
